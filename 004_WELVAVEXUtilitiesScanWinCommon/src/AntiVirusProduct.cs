@@ -1,0 +1,9 @@
+namespace WELVAVEX.Utilities.ScanWin.Common
+{
+    public class AntiVirusProduct
+    {
+        public string Name { get; set; }
+        public bool Enabled { get; set; }
+        public bool UpToDate { get; set; }
+    }
+}

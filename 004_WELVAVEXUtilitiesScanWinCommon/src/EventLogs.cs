@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace WELVAVEX.Utilities.ScanWin.Common
+{
+    public class EventLogItem
+    {
+        public EventLogItem()
+        {
+            TimeGenerated = null;
+            SourceName = string.Empty; ;
+            EventCode = string.Empty; ;
+            Message = string.Empty;
+            User = string.Empty;
+        }
+        public DateTime? TimeGenerated { get; set; }
+        public string SourceName { get; set; }
+        public string EventCode { get; set; }
+        public string Message { get; set; }
+        public string User { get; set; }
+    }
+    public class EventLogs
+    {
+        public EventLogs()
+        {
+            EventLogItems = new List<EventLogItem>();
+        }
+        public List<EventLogItem> EventLogItems { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace WELVAVEX.Utilities.ScanWin.Common
+{
+    public class ExchangeInstance
+    {
+        public string Product { get; set; }
+        public string Version { get; set; }
+        public string Edition { get; set; }
+        public string Roles { get; set; }
+        public DateTime? ScanDate { get; set; }
+    
+    }
+}

@@ -1,0 +1,11 @@
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
+{
+    public class RegistryKey
+    {
+        public string Key { get; set; }
+        public string Publisher { get; set; }
+        public string Package { get; set; }
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace WELVAVEX.Utilities.ScanWin.Common
+{
+    public class RunningProcess
+    {
+        public string Name { get; set; }
+        public string ExecutablePath { get; set; }
+        public string CommandLine { get; set; }
+        public int ProcessId { get; set; }
+        public int ParentProcessId { get; set; }
+        public DateTime CreationTime { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace WELVAVEX.Utilities.ScanWin.Common
+{
+    public class SerialNumber
+    {
+        public string Publisher { get; set; }
+        public string Description { get; set; }
+        public string Product { get; set; }
+        public string Version { get; set; }
+        public string Serial { get; set; }
+        public string Type { get; set; }
+        public string ProductCode { get; set; }
+        public string BundleCode { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace WELVAVEX.Utilities.ScanWin.Common
+{
+    public class SoftwareUsage
+    {
+        public string PrefetchFileName { get; set; }
+        public string FileName { get; set; }
+        public string FilePath { get; set; }
+        public bool FileExists { get; set; }
+        public DateTime LastUsed { get; set; }
+        public long? FileSize { get; set; }
+        public string Publisher { get; set; }
+        public string Product { get; set; }
+        public string Version { get; set; }
+        public string Description { get; set; }
+    }
+}

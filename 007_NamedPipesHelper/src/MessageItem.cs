@@ -1,0 +1,10 @@
+using System;
+
+namespace NamedPipesHelper
+{
+    [Serializable]
+    public class MessageItem
+    {
+        public Enums.CommandType CommandType { get; set; }
+    }
+}
