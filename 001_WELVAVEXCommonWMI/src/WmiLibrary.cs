@@ -16,6 +16,10 @@ namespace WELVAVEX.Common.WMI
         /// <summary>
         /// The automatic
         /// </summary>
-        Auto
+        Auto,
+        /// <summary>
+        /// The instrumentation (the name callers use)
+        /// </summary>
+        WmiInstrumentation = Instrumentation
     }
 }

@@ -2,7 +2,7 @@ namespace WELVAVEX.Common.WMI.Common
 {
     #region Enums
 
-    public static class Enums
+    namespace Enums
     {
         #region Enum - FileDecode
         /// <summary>
@@ -29,7 +29,11 @@ namespace WELVAVEX.Common.WMI.Common
             SiemensSyslog,
             AutodeskLoginStateLog,
             AutodeskBinaryCheck,
-            AutodeskDeviceIDs
+            AutodeskDeviceIDs,
+            FlexLMLicense = FlexLMClientLicense,
+            FlexLMLog = FlexLMLogLastMention,
+            Text = None,
+            Unknown = None
         }
         #endregion
 
@@ -42,6 +46,8 @@ namespace WELVAVEX.Common.WMI.Common
         {
             WMI = 0
             , SMB = 1
+            , WmiCimDatafileSearch = WMI
+            , Decode = WMI
         }
         #endregion
 
@@ -71,7 +77,9 @@ namespace WELVAVEX.Common.WMI.Common
             [System.ComponentModel.Description("HKEY_USERS")]
             HKEY_USERS = 0x80000003,
             [System.ComponentModel.Description("HKEY_CURRENT_CONFIG")]
-            HKEY_CURRENT_CONFIG = 0x80000005
+            HKEY_CURRENT_CONFIG = 0x80000005,
+            HKLM = HKEY_LOCAL_MACHINE,
+            HKU = HKEY_USERS
         }
         #endregion
 

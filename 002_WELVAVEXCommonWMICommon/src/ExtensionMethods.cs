@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using static WELVAVEX.Common.WMI.Common.Enums;
+using WELVAVEX.Common.WMI.Common.Enums;
 
 namespace WELVAVEX.Common.WMI.Common
 {

@@ -1,4 +1,4 @@
-namespace WELVAVEX.Utilities.ScanWin.Common
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
     public class AntiVirusProduct
     {

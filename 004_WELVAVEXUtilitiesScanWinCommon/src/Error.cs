@@ -1,7 +1,10 @@
-namespace WELVAVEX.Utilities.ScanWin.Common
+using WELVAVEX.Utilities.ScanWin.Common.Model.Enums;
+
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
-    public class Error
+    public class Error : IError
     {
+        public SwLogLevel Level { get; set; }
         public string Source { get; set; }
         public string Message { get; set; }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace WELVAVEX.Utilities.ScanWin.Common
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
     public class FileDecodedContents
     {
@@ -31,6 +31,24 @@ namespace WELVAVEX.Utilities.ScanWin.Common
         public FileInformation()
         {
             DecodedContents = new List<FileDecodedContents>();
+        }
+        public string GetFullPath()
+        {
+            // FilePath is a folder of the scanned (Windows) computer, with or without its closing backslash
+            if (string.IsNullOrEmpty(FilePath) || FilePath.EndsWith("\\"))
+                return (FilePath ?? string.Empty) + FileName;
+            return FilePath + "\\" + FileName;
+        }
+        public bool HasFileContents
+        {
+            get
+            {
+                if (FileContents is string text)
+                    return text.Length > 0;
+                if (FileContents is byte[] bytes)
+                    return bytes.Length > 0;
+                return FileContents != null;
+            }
         }
     }
 }

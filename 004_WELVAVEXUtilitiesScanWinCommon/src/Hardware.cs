@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace WELVAVEX.Utilities.ScanWin.Common
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
     public class Hardware
     {
@@ -38,8 +38,13 @@ namespace WELVAVEX.Utilities.ScanWin.Common
         public string LcidName { get; set; }
         public string TimeZone { get; set; }
         public bool? MsSCL { get; set; }
+        public CpuInfo CpuInfo { get; set; }
+        public DateTime? BootTime { get; set; }
+        public DateTime? OriginalWindowsInstallDate { get; set; }
+        public TpmModule TpmModule { get; set; }
         public Hardware()
         {
+            CpuInfo = new CpuInfo();
             NetworkAdapters = new List<NetworkAdapter>();
             Disks = new List<Disk>();
         }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using WELVAVEX.Common.Utilities.Helpers;
 
-namespace WELVAVEX.Utilities.ScanWin.Common
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
     public class SoftwareInstallComparer : IEqualityComparer<SoftwareInstall>
     {

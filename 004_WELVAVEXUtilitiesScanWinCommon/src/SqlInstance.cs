@@ -1,6 +1,6 @@
 using System;
 
-namespace WELVAVEX.Utilities.ScanWin.Common
+namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
     public class SqlInstance
     {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 {
@@ -34,6 +36,14 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
 
             return fileInformation;
+        }
+
+        /// <summary>
+        /// Value of the registry value of this name among the registry keys found (e.g. the values of one key), null when not found
+        /// </summary>
+        public static string GetRegKeyValue(this IEnumerable<Common.Model.RegistryKey> registryKeys, string name)
+        {
+            return registryKeys.FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.InvariantCultureIgnoreCase))?.Value;
         }
 
         public static Common.Model.Enums.SwLogLevel AsLogLevel(this WELVAVEX.Common.WMI.Common.Enums.WmiLogLevel wmiLogLevel)

@@ -1,6 +1,7 @@
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
 using WELVAVEX.Common.Logger.Serilog;
+using WELVAVEX.Common.Utilities.Helpers;
 using WELVAVEX.Utilities.ScanWin.Common;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 using WELVAVEX.Utilities.ScanWin.Data_Store;

@@ -228,6 +228,12 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 ? comp.WindowsInstalls.Min(x => x.InstallDate)
                 : (DateTime?)null;
 
+            // TPM
+            hardware.TpmModule = GetTpmModule(wmi, comp, logger);
+
+            // Office Shared Computer Licensing
+            hardware.MsSCL = GetSharedComputerLicensingStatus(wmi);
+
             // Populate computer object
             comp.Hardware = hardware;
         }

@@ -447,6 +447,30 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 return comp;
             }
 
+            // Collect Siemens license and log files
+            if (_options.SiemensFileCollectionScan)
+            {
+                try
+                {
+                    Scan_SiemensFilesCollection.DoScan(comp, wmi, _logger);
+                    scanResults.SetScanResult(ScanResult.ScanType.SiemensFileCollectionScan, true);
+                }
+                catch (OutOfMemoryException outMem)
+                {
+                    HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SiemensFileCollectionScan, outMem);
+                }
+                catch (Exception ex13)
+                {
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SiemensFileCollectionScan, ex13);
+                }
+            }
+
+            if (mainCancellationToken.IsCancellationRequested || localCancellationToken.IsCancellationRequested)
+            {
+                wmi.Dispose();
+                return comp;
+            }
+
             // Scan for software last used
             if (_options.SoftwareLastUsedScan)
             {

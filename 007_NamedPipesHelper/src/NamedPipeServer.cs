@@ -1,5 +1,6 @@
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Serilog;
+using Common = WELVAVEX.Common;
 using System;
 using System.IO;
 using System.IO.Pipes;

@@ -204,6 +204,32 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             ActiveDirectory = new ActiveDirectoryEntry();
         }
 
+        /// <summary>
+        /// Determines if the computer has a software install from the publisher (e.g. "Autodesk" matches "Autodesk, Inc.")
+        /// </summary>
+        public bool HasPublisher(string publisher)
+        {
+            if (string.IsNullOrEmpty(publisher))
+                return false;
+
+            return SoftwareInstalls.Any(s => !string.IsNullOrEmpty(s.Publisher) && s.Publisher.Contains(publisher, StringComparison.InvariantCultureIgnoreCase));
+        }
+
+        /// <summary>
+        /// Adds a collected file, replacing the file of the same full path if the computer already has it
+        /// </summary>
+        public void AddOrReplaceFile(FileInformation file)
+        {
+            if (file == null)
+                return;
+
+            var index = Files.FindIndex(f => string.Equals(f.GetFullPath(), file.GetFullPath(), StringComparison.InvariantCultureIgnoreCase));
+            if (index >= 0)
+                Files[index] = file;
+            else
+                Files.Add(file);
+        }
+
         private string GetDiscoveryDisplayName()
         {
             if (!string.IsNullOrEmpty(NameFromWMI) && !string.Equals(DiscoveryName, NameFromWMI, StringComparison.InvariantCultureIgnoreCase))

@@ -1,12 +1,15 @@
 namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
-    public static class Enums
+    namespace Enums
     {
         public enum SwLogLevel
         {
             Error = 0,
             Warning = 1,
-            Information = 2
+            Information = 2,
+            Fatal = -1,
+            Info = Information,
+            Warn = Warning
         }
 
         public enum LicenseValueType
@@ -21,7 +24,9 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             LicenseExpiry,
             Install,
             VendorDaemon,
-            FileName
+            FileName,
+            Filename = FileName,
+            None = Unknown
         }
     }
 }

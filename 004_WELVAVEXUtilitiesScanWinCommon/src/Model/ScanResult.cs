@@ -45,7 +45,20 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             SiemensFileCollectionScan,
             SoftwareLastUsedScan,
             SoftwareLogScan,
-            SqlServerScan
+            SqlServerScan,
+            // the names WmiInventoryScan uses
+            Hardware = HardwareScan,
+            SoftwareInstalls = SoftwareInstallScan,
+            AntiVirus = AntiVirusScan,
+            EnvironmentVariable = EnvironmentVariableScan,
+            FilePackage = FilePackageScan,
+            FlexLm = FlexLMScan,
+            FileRegistry = RegistryScan,
+            RunningProcess = RunningProcessesScan,
+            SerialNumber = SerialNumberScan,
+            SoftwareLastUsed = SoftwareLastUsedScan,
+            SoftwareLog = SoftwareLogScan,
+            SqlServerEdition = SqlServerScan
         }
 
         public void SetScanResult(ScanType type, bool result)

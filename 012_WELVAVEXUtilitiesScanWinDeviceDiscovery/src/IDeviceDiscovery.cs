@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
+{
+    public interface IDeviceDiscovery
+    {
+        List<string> Computers { get; }
+
+        bool DiscoverDevices();
+    }
+}
