@@ -46,7 +46,7 @@ namespace WELVAVEX.Common.WMI
 
         /// <summary>
         /// The values of a key (those named, or every value when none is named), and of its sub keys to searchDepth
-        /// levels when searchSubKeys is set. One WmiRegResult per key holding any of the values.
+        /// levels (at least one) when searchSubKeys is set. One WmiRegResult per key holding any of the values.
         /// In HKEY_USERS a sub key that is not there is looked for under every user's key.
         /// </summary>
         public WmiRegResults GetRegKeyValues(RegHive regHive, string subKey, bool searchSubKeys, ushort searchDepth, params RegProperty[] keys)

@@ -226,15 +226,15 @@ namespace ScanWin
         {
             ILogger logger = Serilogger.Instance;
 
+            // the client closes its pipe once the request is answered; this program ends right after it
+            var client = new NamedPipeClient(PIPE_NAME);
+
             try
             {
-                using (var client = new NamedPipeClient(PIPE_NAME))
+                if (client.RequestServerQuit())
                 {
-                    if (client.RequestServerQuit())
-                    {
-                        logger.LogMessage(LogTo.Console, MessageLevel.Info, "ScanWin", "The running scan has been asked to stop.");
-                        return 0;
-                    }
+                    logger.LogMessage(LogTo.Console, MessageLevel.Info, "ScanWin", "The running scan has been asked to stop.");
+                    return 0;
                 }
 
                 logger.LogMessage(LogTo.Console, MessageLevel.Error, "ScanWin", "The running scan refused the stop request.");
@@ -267,7 +267,7 @@ namespace ScanWin
             usage.AppendLine("  -computer <name>            scan one computer (name, FQDN or IP address; . for this computer)");
             usage.AppendLine("  -devicefile <file>          scan the computers listed in a file, one a line");
             usage.AppendLine("  -ad <domain>                scan the computers of an Active Directory domain");
-            usage.AppendLine("  -iprange <from-to>          scan the computers of an IP range, e.g. 10.0.0.1-10.0.0.254");
+            usage.AppendLine("  -iprange <range>            scan the computers of an IP range: 10.0.0.1-10.0.0.254, 10.0.0.1-254 or 10.0.0.0/24");
             usage.AppendLine("  -exclusions <file>          skip the computers listed in a file");
             usage.AppendLine("  -discoveronly               discover and keep the computers in the data store, scan nothing");
             usage.AppendLine("  -exchange <domain>          inventory the Exchange servers of an Active Directory domain");

@@ -133,6 +133,8 @@ namespace System.Management
                 ["ExecutablePath"] = executable.Contains('\\') ? executable : "C:\\Windows\\System32\\" + name,
                 ["CommandLine"] = commandLine,
                 ["ProcessId"] = processId,
+                // started by WMI's provider host, as Win32_Process.Create's processes are
+                ["ParentProcessId"] = table.FirstOrDefault(r => Machine.Ignore.Equals(r.GetValueOrDefault("Name") as string, "WmiPrvSE.exe"))?.GetValueOrDefault("ProcessId") ?? 0u,
                 ["Handle"] = processId.ToString(CultureInfo.InvariantCulture),
                 ["CreationDate"] = ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now),
                 ["Owner"] = owner

@@ -159,7 +159,7 @@ namespace System.Management
                     for (var j = i + 1; j < (end > 0 ? end : throw Invalid()); j++)
                     {
                         var c = pattern[j];
-                        regex.Append(char.IsLetterOrDigit(c) || c == '-' || (c == '^' && j == i + 1) ? c.ToString() : "\\" + c);
+                        regex.Append(char.IsLetterOrDigit(c) || c == '-' || (c == '^' && j == i + 1) ? c.ToString() : Regex.Escape(c.ToString()));
                     }
 
                     regex.Append(']');

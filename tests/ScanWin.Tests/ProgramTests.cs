@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using ScanWin;
+using WELVAVEX.Utilities.ScanWin.Common.Model;
+using Xunit;
+
+namespace ScanWin.Tests
+{
+    public class ProgramTests : IDisposable
+    {
+        private readonly StandInComputers _computers = new StandInComputers();
+
+        public void Dispose() => _computers.Dispose();
+
+        [Fact] // J1
+        public void Main_ShowsUsageWhenAskedOrWhenNothingIsAsked()
+        {
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(0, Program.Main(new string[0]));
+                Assert.Equal(0, Program.Main(new[] { "-computer", "ws01", "-?" }));
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+
+            Assert.Equal(2, output.ToString().Split("Usage: ScanWin").Length - 1);
+        }
+
+        [Fact]
+        public void ReadAppSettings_ReadsTheSettingsFile()
+        {
+            var options = Options.Instance;
+            Program.ReadAppSettings(options);
+            Assert.Equal(new[] { 90, 8, 240, 300, 90, 100 }, new[] { options.AppSetting_AdMaxAge, options.AppSetting_MaxThreads,
+                options.AppSetting_ScanFrequency, options.AppSetting_ScanTimeout, options.AppSetting_ExportLastSeenDays, options.AppSetting_ScanBatchSize });
+            Assert.Equal(Path.Combine(_computers.Folder, "ScanWin-DataStore.xml"), options.AppSetting_DataStorePath);
+            Assert.True(options.AppSetting_SaveAfterEachScanBatch);
+        }
+
+        [Fact]
+        public void ReadCommandLine_SetsTheOptionOfEachSwitch()
+        {
+            var options = Options.Instance;
+            Program.ReadCommandLine(options, ("-computer ws01 -devicefile d.txt -ad corp.local -iprange 10.0.0.1-20 -exclusions x.txt -exchange corp.local " +
+                "-discoveronly -user scanner@corp.local -password pw -sql -softwarelog -lastused -antivirus -processes -environment -networkadapters " +
+                "-disks -flexlm -serials -siemens -scanall -registrypackage a.xml;b.xml -filepackage f.xml -registryscan r.xml -import stores " +
+                "-removeold 30 -removeunscanned -reports -files -zip -mrnfo -out inv -cancel").Split(' '));
+
+            Assert.Equal(new[] { "ws01", "corp.local", "10.0.0.1-20", "corp.local", "scanner@corp.local", "pw" },
+                new[] { options.ComputerName, options.AdDomain, options.DiscoveryIpRange, options.ExchangeDomain, options.UserName, options.Password });
+            Assert.Equal(new[] { "d.txt", "x.txt", "stores", "inv" }.Select(Path.GetFullPath),
+                new[] { options.DeviceFile, options.ExclusionsFile, options.ImportDataStoresPath, options.BaseFileName });
+            Assert.All(new[] { options.DiscoverOnly, options.SqlEditionScan, options.SoftwareLogScan, options.SoftwareLastUsedScan, options.AntivirusScan,
+                options.RunningProcessScan, options.EnvironmentVariableScan, options.NetworkAdapterScan, options.DisksScan, options.FlexLmScan,
+                options.SerialNumberScan, options.SiemensFileCollectionScan, options.ScanAll, options.Maintenance_RemoveUnscannedComputers,
+                options.ExportReports, options.ExportCollectedFiles, options.ZipExport, options.IncludeMrNfo, options.CancelInProgressScan }, Assert.True);
+            Assert.Equal(new[] { "a.xml", "b.xml", "f.xml", "r.xml" }, options.RegistryPackageFiles.Concat(options.FilePackageFiles).Concat(options.RegistryScanFiles));
+            Assert.Equal(30, options.Maintenance_RemoveOldComputers);
+        }
+
+        [Fact] // J3, J24, J26, J27, J30
+        public void Main_ScansADeviceFileIntoReportsAndAZip()
+        {
+            var code = Program.Main(new[] { "-devicefile", StandInComputers.Data + "devices.txt", "-user", @"CORP\scanner", "-password", "Scan!2024",
+                "-sql", "-scanall", "-reports", "-zip", "-mrnfo", "-out", Path.Combine(_computers.Folder, "inv") });
+
+            Assert.Equal(0, code);
+            using (var zip = ZipFile.OpenRead(Path.Combine(_computers.Folder, "inv.zip")))
+            {
+                var names = zip.Entries.Select(e => e.FullName).ToList();
+                Assert.Contains("inv-NFO.txt", names);
+                Assert.Contains("inv-MRNFO.xml", names);
+                Assert.Contains(Path.GetFileName(WELVAVEX.Utilities.ScanWin.Data_Store.DataStore.Instance.DATASTORE), names);
+                Assert.Contains("SQLEXPRESS", new StreamReader(zip.GetEntry("inv-SqlInstances.csv").Open()).ReadToEnd());
+                var computers = new StreamReader(zip.GetEntry("inv-Computers.csv").Open()).ReadToEnd().Split('\n');
+                Assert.Contains(computers, c => c.Contains("WS01") && c.Contains("Microsoft Windows 11 Pro"));
+                Assert.Contains(computers, c => c.StartsWith("locked01") && c.Contains("Access is denied"));
+            }
+        }
+    }
+}
