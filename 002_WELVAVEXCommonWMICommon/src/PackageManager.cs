@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using WELVAVEX.Common.Logger.Enums;
+using WELVAVEX.Common.Logger.Serilog;
 
 namespace WELVAVEX.Common.WMI.Common
 {
@@ -13,10 +15,6 @@ namespace WELVAVEX.Common.WMI.Common
         /// The packages of all the files loaded, merged by publisher
         /// </summary>
         RegistryPackages RegistryPackages { get; }
-        /// <summary>
-        /// One message per package file that could not be loaded
-        /// </summary>
-        List<string> Errors { get; }
         bool LoadRegistryPackageFile(IEnumerable<string> packageFiles, bool throwOnError);
     }
 
@@ -26,10 +24,6 @@ namespace WELVAVEX.Common.WMI.Common
         /// The packages of all the files loaded, merged by publisher
         /// </summary>
         FilePackages FilePackages { get; }
-        /// <summary>
-        /// One message per package file that could not be loaded
-        /// </summary>
-        List<string> Errors { get; }
         bool LoadFilePackageFile(IEnumerable<string> packageFiles, bool throwOnError);
     }
     #endregion
@@ -38,12 +32,10 @@ namespace WELVAVEX.Common.WMI.Common
     public class RegistryPackageManager : IRegistryPackageManager
     {
         public RegistryPackages RegistryPackages { get; private set; }
-        public List<string> Errors { get; private set; }
 
         public RegistryPackageManager()
         {
             RegistryPackages = new RegistryPackages();
-            Errors = new List<string>();
         }
 
         /// <summary>
@@ -51,11 +43,11 @@ namespace WELVAVEX.Common.WMI.Common
         /// and merge their publishers into RegistryPackages
         /// </summary>
         /// <param name="packageFiles">Package file paths or names</param>
-        /// <param name="throwOnError">Throw on the first file that cannot be loaded, else skip it and list it in Errors</param>
+        /// <param name="throwOnError">Throw on the first file that cannot be loaded, else log it and skip it</param>
         /// <returns>True when every file was loaded</returns>
         public bool LoadRegistryPackageFile(IEnumerable<string> packageFiles, bool throwOnError)
         {
-            return PackageFileReader.LoadAll<RegistryPackages>(packageFiles, throwOnError, Errors, Merge);
+            return PackageFileReader.LoadAll<RegistryPackages>(packageFiles, throwOnError, Merge);
         }
 
         private void Merge(RegistryPackages registryPackages)
@@ -81,12 +73,10 @@ namespace WELVAVEX.Common.WMI.Common
     public class FilePackageManager : IFilePackageManager
     {
         public FilePackages FilePackages { get; private set; }
-        public List<string> Errors { get; private set; }
 
         public FilePackageManager()
         {
             FilePackages = new FilePackages();
-            Errors = new List<string>();
         }
 
         /// <summary>
@@ -94,11 +84,11 @@ namespace WELVAVEX.Common.WMI.Common
         /// and merge their publishers into FilePackages
         /// </summary>
         /// <param name="packageFiles">Package file paths or names</param>
-        /// <param name="throwOnError">Throw on the first file that cannot be loaded, else skip it and list it in Errors</param>
+        /// <param name="throwOnError">Throw on the first file that cannot be loaded, else log it and skip it</param>
         /// <returns>True when every file was loaded</returns>
         public bool LoadFilePackageFile(IEnumerable<string> packageFiles, bool throwOnError)
         {
-            return PackageFileReader.LoadAll<FilePackages>(packageFiles, throwOnError, Errors, Merge);
+            return PackageFileReader.LoadAll<FilePackages>(packageFiles, throwOnError, Merge);
         }
 
         private void Merge(FilePackages filePackages)
@@ -125,20 +115,8 @@ namespace WELVAVEX.Common.WMI.Common
     {
         public static bool LoadAll<T>(IEnumerable<string> packageFiles,
             bool throwOnError,
-            List<string> errors,
             Action<T> merge)
         {
-            if (packageFiles == null || !packageFiles.Any())
-            {
-                var message = "No package files given";
-                if (throwOnError)
-                {
-                    throw new ArgumentException(message);
-                }
-                errors.Add(message);
-                return false;
-            }
-
             var result = true;
             foreach (var packageFile in packageFiles)
             {
@@ -152,7 +130,7 @@ namespace WELVAVEX.Common.WMI.Common
                     {
                         throw;
                     }
-                    errors.Add(ex.Message);
+                    Serilogger.Instance.LogMessage(LogTo.Both, MessageLevel.Error, "PackageManager", ex.Message);
                     result = false;
                 }
             }

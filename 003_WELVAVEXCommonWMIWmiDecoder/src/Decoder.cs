@@ -20,8 +20,8 @@ namespace WELVAVEX.Common.WMI.WmiDecoder
 	{
 		#region Constants
 
-		public const string FLEXLM_LICENSE = "FlexLMLicense";
-		public const string AUTODESK_INSTALLER_HELPER = "AutodeskInstallerHelper";
+		private const string FLEXLM_LICENSE = "FlexLMLicense";
+		private const string AUTODESK_INSTALLER_HELPER = "AutodeskInstallerHelper";
 
 		#endregion
 
@@ -113,7 +113,7 @@ namespace WELVAVEX.Common.WMI.WmiDecoder
 		/// Licence server model of a licence search path: entries are separated by ';' (distributed servers),
 		/// a redundant triad is one entry of three comma separated port@host
 		/// </summary>
-		public static string GetLicenseServerModel(string licenseSearchPath)
+		private static string GetLicenseServerModel(string licenseSearchPath)
 		{
 			if (string.IsNullOrWhiteSpace(licenseSearchPath))
 			{
@@ -144,10 +144,10 @@ namespace WELVAVEX.Common.WMI.WmiDecoder
 		#region FlexLM Licence Files
 
 		/// <summary>
-		/// Decode a FlexLM licence file: SERVER, VENDOR (DAEMON), USE_SERVER, FEATURE and INCREMENT lines,
+		/// Decode a FlexLM licence file: SERVER, VENDOR (DAEMON), FEATURE and INCREMENT lines,
 		/// '#' comments and '\' line continuations
 		/// </summary>
-		public static List<DecodedContents> DecodeFlexLmLicense(string contents, string decodedContentType)
+		private static List<DecodedContents> DecodeFlexLmLicense(string contents, string decodedContentType)
 		{
 			var result = new List<DecodedContents>();
 			if (string.IsNullOrEmpty(contents))
@@ -187,10 +187,6 @@ namespace WELVAVEX.Common.WMI.WmiDecoder
 							break;
 						}
 						AddDecodedContents(result, decodedContentType, "VendorDaemon", tokens[1]);
-						break;
-
-					case "USE_SERVER":
-						AddDecodedContents(result, decodedContentType, "UseServer", "USE_SERVER");
 						break;
 
 					case "FEATURE":
@@ -337,7 +333,7 @@ namespace WELVAVEX.Common.WMI.WmiDecoder
 		/// <summary>
 		/// Decode the JSON list of products written by the Autodesk Licensing Installer Helper (AdskLicensingInstHelper list)
 		/// </summary>
-		public static List<DecodedContents> DecodeAutodeskInstallerHelper(string contents)
+		private static List<DecodedContents> DecodeAutodeskInstallerHelper(string contents)
 		{
 			var result = new List<DecodedContents>();
 			if (string.IsNullOrEmpty(contents))

@@ -19,35 +19,22 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
             // copy the packages' files (e.g. tools their processes run) to the computer
             var filesToCopy = filePackages.AsWmiFilesToCopy();
-            if (filesToCopy.Files.Any())
-                wmi.CopyFiles(filesToCopy);
+            wmi.CopyFiles(filesToCopy);
 
             try
             {
                 // start the packages' processes and wait for them to finish
-                var processes = filePackages.AsWmiProcesses();
-                if (processes.Processes.Any())
-                    wmi.StartProcesses(processes, true);
+                wmi.StartProcesses(filePackages.AsWmiProcesses(), true);
 
-                // find, collect, decode (and delete where the package says so) the packages' files
-                var filesToFind = filePackages.AsWmiFilesToFind();
-                if (!filesToFind.Files.Any())
-                    return;
-
+                // find, collect, decode (and delete where the package says so) the packages' files and keep them on the computer;
                 // a package that misses one of its mandatory files gives none of its files
-                var wmiFiles = wmi.FindFiles(filesToFind);
-                if (wmiFiles == null || !wmiFiles.Files.Any())
-                    return;
-
-                // keep them on the computer
-                foreach (var wmiFile in wmiFiles.Files)
+                foreach (var wmiFile in wmi.FindFiles(filePackages.AsWmiFilesToFind()).Files)
                     comp.AddOrReplaceFile(wmiFile.AsFileInformation());
             }
             finally
             {
                 // remove the copied files that their package asks to clean up
-                if (filesToCopy.Files.Any(x => x.CleanUp))
-                    wmi.DeleteCopiedFiles(filesToCopy);
+                wmi.DeleteCopiedFiles(filesToCopy);
             }
         }
     }

@@ -118,13 +118,8 @@ namespace WELVAVEX.Common.Utilities.Helpers
             {
                 rest = word.Substring(2);
             }
-            else if (word.StartsWith("-"))
+            else if (word.StartsWith("-") || word.StartsWith("/"))
             {
-                rest = word.Substring(1);
-            }
-            else if (word.StartsWith("/") && word.IndexOfAny(new[] { '/', '\\' }, 1) < 0)
-            {
-                // "/name", but not a path such as "/tmp/file"
                 rest = word.Substring(1);
             }
             else
@@ -139,17 +134,11 @@ namespace WELVAVEX.Common.Utilities.Helpers
             }
 
             var separator = rest.IndexOfAny(new[] { '=', ':' });
-            if (separator > 0)
-            {
-                name = rest.Substring(0, separator);
-                value = rest.Substring(separator + 1);
-            }
-            else
-            {
-                name = rest;
-            }
+            name = separator > 0 ? rest.Substring(0, separator) : rest;
+            value = separator > 0 ? rest.Substring(separator + 1) : null;
 
-            return true;
+            // "/name" or "/name:value", but not a path such as "/tmp/file"
+            return !word.StartsWith("/") || name.IndexOfAny(new[] { '/', '\\' }) < 0;
         }
         #endregion
     }

@@ -63,7 +63,6 @@ namespace ScanWin
             options.AppSetting_MaxThreads = ReadInt(settings, "MaxThreads", 8);
             options.AppSetting_ScanFrequency = ReadInt(settings, "ScanFrequency", 240);
             options.AppSetting_ScanTimeout = ReadInt(settings, "ScanTimeout", 300);
-            options.AppSetting_ScreenLogLevel = ReadInt(settings, "ScreenLogLevel", 3);
             options.AppSetting_DataStorePath = Path.GetFullPath(ReadString(settings, "DataStorePath", "ScanWin-DataStore.xml"));
             options.AppSetting_PerComputerDataStore = ReadBool(settings, "PerComputerDataStore", false);
             options.AppSetting_ForceWmiInstrumentation = ReadBool(settings, "ForceWmiInstrumentation", false);
@@ -87,15 +86,15 @@ namespace ScanWin
         {
             var arguments = new Arguments("T " + string.Join(" ", args.Select(QuoteArgument)));
 
-            options.DisplayUsage = arguments.Exists("?") || arguments.Exists("help");
+            options.DisplayUsage = arguments.Exists("?");
             options.CancelInProgressScan = arguments.Exists("cancel");
 
             // discovery
             options.ComputerName = ReadValue(arguments, "computer");
-            options.DeviceFile = ReadPath(arguments, "devicefile");
+            options.DeviceFile = ReadValue(arguments, "devicefile");
             options.AdDomain = ReadValue(arguments, "ad");
             options.DiscoveryIpRange = ReadValue(arguments, "iprange");
-            options.ExclusionsFile = ReadPath(arguments, "exclusions");
+            options.ExclusionsFile = ReadValue(arguments, "exclusions");
             options.ExchangeDomain = ReadValue(arguments, "exchange");
             options.DiscoverOnly = arguments.Exists("discoveronly");
 
@@ -129,7 +128,7 @@ namespace ScanWin
                 options.AddRegistryScanPackage(package);
 
             // data store
-            options.ImportDataStoresPath = ReadPath(arguments, "import");
+            options.ImportDataStoresPath = ReadValue(arguments, "import");
             options.Maintenance_RemoveUnscannedComputers = arguments.Exists("removeunscanned");
             options.Maintenance_RemoveOldComputers = ReadValue(arguments, "removeold").ParseInt() ?? -1;
 
@@ -147,12 +146,6 @@ namespace ScanWin
                 return null;
 
             return arguments.First(name);
-        }
-
-        private static string ReadPath(Arguments arguments, string name)
-        {
-            var path = ReadValue(arguments, name);
-            return path == null ? null : Path.GetFullPath(path);
         }
 
         private static int ReadInt(KeyValueConfigurationCollection settings, string key, int defaultValue)

@@ -26,10 +26,8 @@ namespace System.DirectoryServices
         private const int LDAP_NO_SUCH_OBJECT = 32;
         private const int LDAP_INVALID_CREDENTIALS = 49;
 
-        private const string SYNTAX_BOOLEAN = "1.3.6.1.4.1.1466.115.121.1.7";
         private const string SYNTAX_GENERALIZED_TIME = "1.3.6.1.4.1.1466.115.121.1.24";
         private const string SYNTAX_INTEGER = "1.3.6.1.4.1.1466.115.121.1.27";
-        private const string SYNTAX_OCTET_STRING = "1.3.6.1.4.1.1466.115.121.1.40";
 
         #endregion
 
@@ -200,14 +198,11 @@ namespace System.DirectoryServices
 
         /// <summary>
         /// An attribute's values typed by the schema's syntax, as ADSI gives them: INTEGER as int, AD's Large-Integer
-        /// as long, GeneralizedTime as DateTime (UTC), Boolean as bool, octet strings as byte[], all else string.
+        /// as long, GeneralizedTime as DateTime (UTC), all else (the rest ScanWin reads) string.
         /// </summary>
         internal static object[] GetValues(DirectoryAttribute attribute)
         {
             var syntax = GetSyntax(attribute.Name);
-            if (syntax == SYNTAX_OCTET_STRING)
-                return attribute.GetValues(typeof(byte[]));
-
             var strings = attribute.GetValues(typeof(string));
             var values = new object[strings.Length];
             for (var i = 0; i < strings.Length; i++)
@@ -220,9 +215,6 @@ namespace System.DirectoryServices
                         break;
                     case "LargeInteger":
                         values[i] = long.Parse(text, CultureInfo.InvariantCulture);
-                        break;
-                    case SYNTAX_BOOLEAN:
-                        values[i] = text.Equals("TRUE", StringComparison.OrdinalIgnoreCase);
                         break;
                     case SYNTAX_GENERALIZED_TIME:
                         values[i] = DateTime.ParseExact(text.TrimEnd('Z'), new[] { "yyyyMMddHHmmss", "yyyyMMddHHmmss.f", "yyyyMMddHHmmss.fff" },
@@ -249,12 +241,11 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Reads the attribute types of the server's subschema: name -> syntax, following SUP where no SYNTAX is given.
+        /// Reads the attribute types of the server's subschema: name -> syntax (one given by SUP only, such as cn, is a string).
         /// </summary>
         private static Dictionary<string, string> ReadSchema()
         {
             var syntaxes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            var superiors = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             using (var connection = Connect(null, null))
             {
@@ -265,7 +256,6 @@ namespace System.DirectoryServices
                     var tokens = definition.Replace("(", " ( ").Replace(")", " ) ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     var names = new List<string>();
                     string syntax = null;
-                    string superior = null;
                     for (var i = 0; i < tokens.Length - 1; i++)
                     {
                         switch (tokens[i])
@@ -280,9 +270,6 @@ namespace System.DirectoryServices
                             case "SYNTAX":
                                 syntax = tokens[i + 1].Split('{')[0];
                                 break;
-                            case "SUP":
-                                superior = tokens[i + 1];
-                                break;
                             case "X-AD-SYNTAX":
                                 syntax = tokens[i + 1].Trim('\'');
                                 break;
@@ -293,20 +280,8 @@ namespace System.DirectoryServices
                     {
                         if (syntax != null)
                             syntaxes[name] = syntax;
-                        else if (superior != null)
-                            superiors[name] = superior;
                     }
                 }
-            }
-
-            foreach (var pair in superiors)
-            {
-                var superior = pair.Value;
-                while (superior != null && !syntaxes.ContainsKey(superior))
-                    superior = superiors.TryGetValue(superior, out var next) ? next : null;
-
-                if (superior != null)
-                    syntaxes[pair.Key] = syntaxes[superior];
             }
 
             return syntaxes;

@@ -154,20 +154,19 @@ namespace System.Management
                 return local || string.IsNullOrEmpty(username) ? Environment.UserDomainName + "\\" + Environment.UserName : null;
             }
 
-            var given = Account(options.Username, options.Authority);
-            var wanted = Account(username ?? options.Username, null);
+            var given = Account(options.Username);
+            var wanted = Account(username ?? options.Username);
             var refused = !Ignore.Equals(given.User, wanted.User) || (username != null && (options.Password ?? "") != (password ?? ""))
                 || (given.Domain != null && wanted.Domain != null && !Ignore.Equals(given.Domain, wanted.Domain));
             return refused ? null : (given.Domain ?? Name) + "\\" + given.User;
         }
 
-        // "DOMAIN\user", "user@domain.tld" (domain = its first label) or "user" with an "ntlmdomain:DOMAIN" authority
-        private static (string Domain, string User) Account(string name, string authority)
+        // "DOMAIN\user", "user@domain.tld" (domain = its first label) or "user"
+        private static (string Domain, string User) Account(string name)
         {
             var slash = name.IndexOf('\\');
             var at = name.IndexOf('@');
-            var domain = slash >= 0 ? name.Substring(0, slash) : at >= 0 ? name.Substring(at + 1).Split('.')[0]
-                : authority?.StartsWith("ntlmdomain:", StringComparison.OrdinalIgnoreCase) == true ? authority.Substring(11) : null;
+            var domain = slash >= 0 ? name.Substring(0, slash) : at >= 0 ? name.Substring(at + 1).Split('.')[0] : null;
             return (domain?.ToUpperInvariant(), slash >= 0 ? name.Substring(slash + 1) : at >= 0 ? name.Substring(0, at) : name);
         }
 

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 using Row = System.Collections.Generic.Dictionary<string, object>;
 
 namespace System.Management
@@ -13,10 +12,6 @@ namespace System.Management
     #region Scope and searcher
     public class ManagementScope
     {
-        public ManagementScope(string path) : this(path, null)
-        {
-        }
-
         public ManagementScope(string path, ConnectionOptions options)
         {
             Path = new ManagementPath(path);
@@ -55,11 +50,7 @@ namespace System.Management
         private readonly ManagementScope scope;
         private readonly ObjectQuery query;
 
-        public ManagementObjectSearcher(ManagementScope scope, ObjectQuery query) : this(scope, query, null)
-        {
-        }
-
-        public ManagementObjectSearcher(ManagementScope scope, ObjectQuery query, EnumerationOptions options)
+        public ManagementObjectSearcher(ManagementScope scope, ObjectQuery query)
         {
             this.scope = scope;
             this.query = query;
@@ -81,13 +72,11 @@ namespace System.Management
             rows.SelectMany(r => r.Keys).ToList().ForEach(k => spelling.TryAdd(k, k));
             var columns = (wql.Select ?? spelling.Keys.ToList()).Select(c => spelling.GetValueOrDefault(c) ?? c)
                 .Where(c => spelling.ContainsKey(c) || !c.StartsWith("__", StringComparison.Ordinal)).Distinct(Machine.Ignore).ToList();
-            var types = columns.ToDictionary(c => c, c => ManagementBaseObject.CimTypeOf(
-                rows.Select(r => r.GetValueOrDefault(c)).FirstOrDefault(v => v != null)), Machine.Ignore);
 
             var result = new List<ManagementObject>();
             foreach (var row in rows)
             {
-                var item = new ManagementObject(scope, className == "meta_class" ? (string)row["__CLASS"] : className, row) { Types = types };
+                var item = new ManagementObject(scope, className == "meta_class" ? (string)row["__CLASS"] : className, row);
                 if (wql.Where == null || wql.Where(name => row.TryGetValue(name, out var v) ? v : item.SystemProperties.GetValueOrDefault(name)))
                 {
                     columns.ForEach(c => item.Values[c] = row.GetValueOrDefault(c));
@@ -104,7 +93,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private readonly List<ManagementObject> items;
 
@@ -113,16 +102,9 @@ namespace System.Management
             this.items = items;
         }
 
-        public int Count => items.Count;
-
         public IEnumerator GetEnumerator()
         {
             return items.GetEnumerator();
-        }
-
-        public void Dispose()
-        {
-            items.ForEach(i => i.Dispose());
         }
     }
     #endregion
@@ -130,13 +112,7 @@ namespace System.Management
     #region Objects
     public class ManagementBaseObject : IDisposable
     {
-        private static readonly CimType[] CimTypes =   // by TypeCode, Boolean .. Double
-        {
-            CimType.Boolean, CimType.Char16, CimType.SInt8, CimType.UInt8, CimType.SInt16, CimType.UInt16,
-            CimType.SInt32, CimType.UInt32, CimType.SInt64, CimType.UInt64, CimType.Real32, CimType.Real64
-        };
         internal readonly Row Values = new Row(Machine.Ignore);
-        internal Dictionary<string, CimType> Types;
         internal string ClassName;
 
         internal ManagementBaseObject(string className)
@@ -144,12 +120,17 @@ namespace System.Management
             ClassName = className;
         }
 
-        // __CLASS (and __NAMESPACE, __SERVER): readable by name and in WHERE, not listed in Properties
-        internal virtual Row SystemProperties => new Row(Machine.Ignore) { ["__CLASS"] = ClassName };
+        // __CLASS: readable by name and in WHERE, not listed in Properties
+        internal Row SystemProperties => new Row(Machine.Ignore) { ["__CLASS"] = ClassName };
 
         public object this[string propertyName]
         {
-            get => GetPropertyValue(propertyName);
+            get
+            {
+                Bind();
+                return Values.TryGetValue(propertyName, out var value) || SystemProperties.TryGetValue(propertyName, out value)
+                    ? value : throw new ManagementException(ManagementStatus.NotFound);
+            }
             set
             {
                 Bind();
@@ -166,28 +147,10 @@ namespace System.Management
             }
         }
 
-        public ManagementPath ClassPath => new ManagementPath(SystemProperties.TryGetValue("__SERVER", out var server)
-            ? $"\\\\{server}\\{SystemProperties["__NAMESPACE"]}:{ClassName}" : ClassName);
-
-        public object GetPropertyValue(string propertyName)
-        {
-            Bind();
-            return Values.TryGetValue(propertyName, out var value) || SystemProperties.TryGetValue(propertyName, out value)
-                ? value : throw new ManagementException(ManagementStatus.NotFound);
-        }
-
         // a class object looks its class up on first use (ManagementClass); the others are complete
         internal virtual Machine Bind()
         {
             return null;
-        }
-
-        internal static CimType CimTypeOf(object value)
-        {
-            var code = (int)Type.GetTypeCode(value is Array array ? array.GetType().GetElementType() : value?.GetType());
-            return value == null ? CimType.None : code >= 3 && code <= 14 ? CimTypes[code - 3]
-                : value is ManagementBaseObject || value is ManagementBaseObject[] ? CimType.Object
-                : value is string text && Regex.IsMatch(text, @"^\d{14}\.\d{6}[+-]\d{3}$") ? CimType.DateTime : CimType.String;
         }
 
         public void Dispose()
@@ -207,9 +170,7 @@ namespace System.Management
         }
 
         public string Name { get; }
-        public object Value { get => owner.Values[Name]; set => owner.Values[Name] = value; }
-        public CimType Type => Value == null && owner.Types != null ? owner.Types.GetValueOrDefault(Name) : ManagementBaseObject.CimTypeOf(Value);
-        public bool IsArray => Value is Array;
+        public object Value => owner.Values[Name];
     }
 
     public class PropertyDataCollection : IEnumerable
@@ -220,11 +181,6 @@ namespace System.Management
         {
             this.owner = owner;
         }
-
-        public int Count => owner.Values.Count;
-
-        public PropertyData this[string propertyName] => new PropertyData(owner, owner.Values.Keys.FirstOrDefault(k => Machine.Ignore.Equals(k, propertyName))
-            ?? throw new ManagementException(ManagementStatus.NotFound));
 
         public IEnumerator GetEnumerator()
         {
@@ -241,21 +197,6 @@ namespace System.Management
         {
             Scope = scope;
             Source = source;
-        }
-
-        internal override Row SystemProperties
-        {
-            get
-            {
-                var system = base.SystemProperties;
-                if (Scope.IsConnected)
-                {
-                    system["__NAMESPACE"] = Scope.Namespace;
-                    system["__SERVER"] = Scope.Machine.Name;
-                }
-
-                return system;
-            }
         }
 
         public ManagementBaseObject GetMethodParameters(string methodName)
@@ -275,12 +216,6 @@ namespace System.Management
         private bool bound;
 
         public ManagementClass(ManagementScope scope, ManagementPath path, ObjectGetOptions options) : base(scope, path.ClassName, null)
-        {
-        }
-
-        // "\\HOST\root\default:StdRegProv"; a bare class name is in root\cimv2 of this computer
-        public ManagementClass(string path)
-            : this(new ManagementScope(path.Contains(':') ? path.Substring(0, path.IndexOf(':')) : "root\\cimv2"), new ManagementPath(path), null)
         {
         }
 

@@ -49,21 +49,9 @@ namespace ScanWin.Tests
             Assert.Equal("123-45678901", Product("SerialNumber"));
             Assert.Equal("31-dec-2025,permanent", Product("LicenseExpiry"));
             Assert.Equal("0A1B2C3D4E5F", Product("NodeLockedHostID"));
-            Assert.Equal("USE_SERVER", Product("UseServer"));
             var feature = decoded.First(x => x.Description == "Feature");
             Assert.Equal(("87545ACD_2024_0F", "1.000", "INCREMENT", "123-45678901"), (feature.Product, feature.Version, feature.Type, feature.Serial));
             Assert.Null(files.Files[0].FileContents);
-        }
-
-        [Fact]
-        public void FlexLmLicense_OtherText_IsRejectedAndKept()
-        {
-            var file = File(FileDecode.FlexLMLicense, "10:01:02 (lmgrd) FLEXnet Licensing started\nSERVERS: none\n");
-
-            new Decoder().DecodeFile(file);
-
-            Assert.Empty(file.DecodedContents);
-            Assert.NotNull(file.FileContents);
         }
 
         [Fact]
@@ -81,8 +69,8 @@ namespace ScanWin.Tests
         [Theory]
         [InlineData(FileDecode.AutodeskInstallerHelper, "AdskLicensingInstHelper: [ { \"feature_id\": ")]
         [InlineData(FileDecode.AutodeskInstallerHelper, "Error: no products")]
+        [InlineData(FileDecode.FlexLMLicense, "10:01:02 (lmgrd) FLEXnet Licensing started\nSERVERS: none\n")]
         [InlineData(FileDecode.AutodeskLGS, INSTALLER_HELPER)]
-        [InlineData(FileDecode.AutodeskPIT, FLEXLM_LICENSE)]
         public void Decode_UnreadableOrUndocumentedContents_StayUndecoded(FileDecode decode, string contents)
         {
             var file = File(decode, contents);

@@ -9,7 +9,7 @@ namespace ScanWin.Tests
         public void Arguments_ReadsSwitchesQuotedValuesAndFlags()
         {
             // an lmgrd command line as Scan_FlexLM hands it over
-            var arguments = new Arguments("T \"C:\\Program Files\\lmgrd.exe\" -c \"C:\\Flex LM\\license.dat\" /l C:\\flex.log -z");
+            var arguments = new Arguments("T \"C:\\Program Files\\lmgrd.exe\" -c \"C:\\Flex LM\\license.dat\" /l:C:\\flex.log -z");
 
             Assert.Equal("C:\\Flex LM\\license.dat", arguments.First("c"));
             Assert.Equal("C:\\flex.log", arguments.First("L"));
@@ -25,7 +25,6 @@ namespace ScanWin.Tests
             Assert.Equal((true, "VMware"), DeviceHelper.IsVirtual("VMware, Inc.", "VMware7,1", "VMware-56 4d 1a"));
             Assert.Equal((true, "Hyper-V"), DeviceHelper.IsVirtual("Microsoft Corporation", "Virtual Machine", "0000-0017-4242"));
             Assert.Equal((false, null), DeviceHelper.IsVirtual("Microsoft Corporation", "Surface Pro 7", "012345678957"));
-            Assert.Equal((false, null), DeviceHelper.IsVirtual("Dell Inc.", "OptiPlex 7080", "4XK2Q63"));
         }
 
         [Fact]

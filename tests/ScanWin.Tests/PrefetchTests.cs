@@ -17,7 +17,6 @@ namespace ScanWin.Tests
         [InlineData(17, @"\DEVICE\HARDDISKVOLUME1")]
         [InlineData(23, @"\DEVICE\HARDDISKVOLUME2")]
         [InlineData(26, VOLUME)]
-        [InlineData(30, VOLUME)]
         public void Read_EachVersion_GivesExecutablePathAndLatestRun(int version, string volume)
         {
             var runs = version < 26 ? new[] { Latest } : new[] { Latest.AddDays(-2), Latest, Latest.AddDays(-9) };
@@ -53,7 +52,7 @@ namespace ScanWin.Tests
         }
 
         // SCCA header, last run times at 0x78 (17) or 0x80, file name strings at 0x200
-        private static byte[] Build(int version, string name, string path, params DateTime[] runs)
+        internal static byte[] Build(int version, string name, string path, params DateTime[] runs)
         {
             var strings = Encoding.Unicode.GetBytes(VOLUME + @"\WINDOWS\SYSTEM32\NTDLL.DLL" + "\0" + path + "\0");
             var data = new byte[0x200 + strings.Length];

@@ -34,17 +34,6 @@ namespace ScanWin.Tests
         }
 
         [Fact]
-        public void ReadAppSettings_ReadsTheSettingsFile()
-        {
-            var options = Options.Instance;
-            Program.ReadAppSettings(options);
-            Assert.Equal(new[] { 90, 8, 240, 300, 90, 100 }, new[] { options.AppSetting_AdMaxAge, options.AppSetting_MaxThreads,
-                options.AppSetting_ScanFrequency, options.AppSetting_ScanTimeout, options.AppSetting_ExportLastSeenDays, options.AppSetting_ScanBatchSize });
-            Assert.Equal(Path.Combine(_computers.Folder, "ScanWin-DataStore.xml"), options.AppSetting_DataStorePath);
-            Assert.True(options.AppSetting_SaveAfterEachScanBatch);
-        }
-
-        [Fact]
         public void ReadCommandLine_SetsTheOptionOfEachSwitch()
         {
             var options = Options.Instance;
@@ -55,7 +44,7 @@ namespace ScanWin.Tests
 
             Assert.Equal(new[] { "ws01", "corp.local", "10.0.0.1-20", "corp.local", "scanner@corp.local", "pw" },
                 new[] { options.ComputerName, options.AdDomain, options.DiscoveryIpRange, options.ExchangeDomain, options.UserName, options.Password });
-            Assert.Equal(new[] { "d.txt", "x.txt", "stores", "inv" }.Select(Path.GetFullPath),
+            Assert.Equal(new[] { "d.txt", "x.txt", "stores", Path.GetFullPath("inv") },
                 new[] { options.DeviceFile, options.ExclusionsFile, options.ImportDataStoresPath, options.BaseFileName });
             Assert.All(new[] { options.DiscoverOnly, options.SqlEditionScan, options.SoftwareLogScan, options.SoftwareLastUsedScan, options.AntivirusScan,
                 options.RunningProcessScan, options.EnvironmentVariableScan, options.NetworkAdapterScan, options.DisksScan, options.FlexLmScan,

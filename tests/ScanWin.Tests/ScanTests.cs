@@ -66,6 +66,17 @@ namespace ScanWin.Tests
             Assert.NotNull(comp.LastSuccessfulScan);
         }
 
+        [Fact] // J28
+        public void Scan_SkipsAComputerScannedWithinScanFrequencyUnlessScanAll()
+        {
+            Program.ReadAppSettings(Options.Instance);
+            var scanned = Scan("ws01").LastSuccessfulScan;
+            Options.Instance.ScanAll = false;
+            Computer comp = null;
+            Assert.Equal(scanned, new WmiInventoryScan().InventoryComputer("ws01", new CancellationTokenSource(), CancellationToken.None, ref comp).LastSuccessfulScan);
+            Assert.NotEqual(scanned, Scan("ws01").LastSuccessfulScan);
+        }
+
         [Fact] // J8
         public void SqlScan_FindsWmiAndRegistryInstances()
         {

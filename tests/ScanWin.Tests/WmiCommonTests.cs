@@ -62,17 +62,15 @@ namespace ScanWin.Tests
         }
 
         [Fact]
-        public void PackageFiles_MissingOrBroken_AreReported()
+        public void PackageFiles_MissingOrBroken_AreReportedAndSkipped()
         {
             var manager = new RegistryPackageManager();
-            var files = new[] { "NoSuchPackage", Path.Combine(Packages, "Broken.xml"), Path.Combine(Packages, "Registry.xml") };
+            var files = new[] { Path.Combine(Packages, "Broken.xml"), Path.Combine(Packages, "Registry.xml") };
 
             Assert.False(manager.LoadRegistryPackageFile(files, false));
-            Assert.Equal(2, manager.Errors.Count);
-            Assert.Contains("NoSuchPackage", manager.Errors[0]);
-            Assert.Contains("Broken.xml", manager.Errors[1]);
             Assert.Equal(2, manager.RegistryPackages.Publishers.Count);
-            Assert.Throws<FileNotFoundException>(() => new RegistryPackageManager().LoadRegistryPackageFile(files, true));
+            Assert.Throws<InvalidDataException>(() => new RegistryPackageManager().LoadRegistryPackageFile(files, true));
+            Assert.Throws<FileNotFoundException>(() => new RegistryPackageManager().LoadRegistryPackageFile(new[] { "NoSuchPackage" }, true));
         }
 
         [Fact]

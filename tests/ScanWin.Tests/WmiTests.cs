@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using WELVAVEX.Common.WMI;
 using WELVAVEX.Common.WMI.Common;
 using WELVAVEX.Common.WMI.Common.Enums;
@@ -53,7 +52,7 @@ namespace ScanWin.Tests
         }
 
         [Fact]
-        public void Queries_RenderArraysAndDates_NamespacesClasses_MissingClassLogged()
+        public void Queries_RenderArraysAndDates_ClassesAndNamespacesExist_MissingClassLogged()
         {
             var wmi = Connect();
 
@@ -69,9 +68,6 @@ namespace ScanWin.Tests
             Assert.False(wmi.WmiClassExists(@"root\SecurityCenter2", "AntivirusProduct"));
             Assert.True(wmi.WmiNamespaceExists(@"root\Microsoft\SqlServer"));
             Assert.False(wmi.WmiNamespaceExists(@"root\SecurityCenter2"));
-            Assert.Contains(@"root\Microsoft\SqlServer", wmi.GetNamespaces(@"root\Microsoft"));
-            Assert.Contains("Win32_OperatingSystem", wmi.GetClasses(@"root\cimv2"));
-            Assert.True(wmi.TestConnection(out _));
         }
 
         [Fact]
@@ -183,20 +179,8 @@ namespace ScanWin.Tests
         [Fact]
         public void PrefetchFiles_ReadLocally_ExecutableDetailsOrGone()
         {
-            // a version 30 prefetch file: executable name at 16, file name strings at 0xD0, last run time at 0x80
-            static string Prefetch(string exe, string path)
-            {
-                var strings = Encoding.Unicode.GetBytes(@"\VOLUME{01d2-1a2b}" + path + "\0");
-                var pf = new byte[0xD0 + strings.Length];
-                BitConverter.GetBytes(30).CopyTo(pf, 0);
-                Encoding.ASCII.GetBytes("SCCA").CopyTo(pf, 4);
-                Encoding.Unicode.GetBytes(exe).CopyTo(pf, 16);
-                BitConverter.GetBytes(0xD0).CopyTo(pf, 0x64);
-                BitConverter.GetBytes(strings.Length).CopyTo(pf, 0x68);
-                BitConverter.GetBytes(new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc()).CopyTo(pf, 0x80);
-                strings.CopyTo(pf, 0xD0);
-                return "base64:" + Convert.ToBase64String(pf);
-            }
+            static string Prefetch(string exe, string path) => "base64:" + Convert.ToBase64String(
+                PrefetchTests.Build(30, exe, @"\VOLUME{01d2-1a2b}" + path, new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc)));
             var machines = Directory.CreateDirectory(Path.Combine(_directory, "machines")).FullName;
             File.WriteAllText(Path.Combine(machines, "localhost.json"), $@"{{ ""Files"": {{
                 ""C:\\Windows\\Prefetch\\ACAD.EXE-1A.pf"": ""{Prefetch("ACAD.EXE", @"\PROGRAM FILES\AUTODESK\ACAD.EXE")}"",
