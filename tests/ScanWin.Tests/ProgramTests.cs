@@ -73,5 +73,21 @@ namespace ScanWin.Tests
                 Assert.Contains(computers, c => c.StartsWith("locked01") && c.Contains("Access is denied"));
             }
         }
+
+        [Fact] // J7
+        public void Main_DiscoverOnlyKeepsTheDevicesUnscanned()
+        {
+            // a computer that could be scanned
+            File.Copy(StandInComputers.Data + "ws01.json", "ws-found01.json");
+            Environment.SetEnvironmentVariable("SCANWIN_WMI_MACHINES", _computers.Folder);
+            File.WriteAllText("found.txt", "ws-found01");
+
+            Assert.Equal(0, Program.Main(new[] { "-devicefile", Path.GetFullPath("found.txt"), "-discoveronly", "-user", @"CORP\scanner", "-password", "Scan!2024", "-out", "found" }));
+
+            var found = WELVAVEX.Utilities.ScanWin.Data_Store.DataStore.Instance.GetComputer("ws-found01", null, null);
+            Assert.Equal(DiscoverySourceType.ComputersFile, found.DiscoverySource);
+            Assert.Null(found.LastSuccessfulScan);
+            Assert.Null(found.NameFromWMI);
+        }
     }
 }
