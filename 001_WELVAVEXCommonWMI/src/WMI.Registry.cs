@@ -158,13 +158,12 @@ namespace WELVAVEX.Common.WMI
                     outName = "uValue";
                     break;
                 default:
-                    return new RegResultItem(name, resultName, RegType.Unknown, null);
+                    return new RegResultItem(name, resultName, null);
             }
 
-            var regType = Enum.IsDefined(typeof(RegType), type) ? (RegType)type : RegType.Unknown;
             var outParameters = InvokeRegistryMethod(methodName, regHive, subKey, name);
             var value = Convert.ToUInt32(outParameters["ReturnValue"]) == 0 ? outParameters[outName] : null;
-            return new RegResultItem(name, resultName, regType, value);
+            return new RegResultItem(name, resultName, value);
         }
 
         private bool RegKeyExists(RegHive regHive, string subKey)

@@ -32,8 +32,6 @@ namespace WELVAVEX.Common.WMI
 
         #region Properties
 
-        public WmiLibrary WmiLibrary { get; private set; }
-
         public string ComputerName { get; private set; }
 
         public string DomainName { get; private set; }
@@ -60,7 +58,7 @@ namespace WELVAVEX.Common.WMI
         /// <summary>
         /// Connects to a computer. A connection that fails sets CanConnect to false and ConnectMessage instead of throwing.
         /// </summary>
-        /// <param name="wmiLibrary">WMI library to use, Auto to detect it</param>
+        /// <param name="wmiLibrary">WMI library of the caller; this class talks through System.Management</param>
         /// <param name="computerName">Computer to connect to, "." or empty for this computer</param>
         /// <param name="hostname">Name to try when computerName can't be reached, can be null</param>
         /// <param name="userName">user, DOMAIN\user or user@domain; null for the current user</param>
@@ -68,7 +66,6 @@ namespace WELVAVEX.Common.WMI
         public WMI(WmiLibrary wmiLibrary, string computerName, string hostname, string userName, string password)
         {
             WmiLog = new List<WmiLogItem>();
-            WmiLibrary = wmiLibrary == WmiLibrary.Auto ? DetectWmiLibaryCapability() : wmiLibrary;
 
             if (string.IsNullOrEmpty(computerName))
             {

@@ -32,7 +32,7 @@ namespace WELVAVEX.Common.WMI.Common
             AutodeskDeviceIDs,
             FlexLMLicense = FlexLMClientLicense,
             FlexLMLog = FlexLMLogLastMention,
-            Text = None,
+            Text = FlexLMClientLicense, // a licence file read as text: its FlexLM lines are decoded
             Unknown = None
         }
         #endregion

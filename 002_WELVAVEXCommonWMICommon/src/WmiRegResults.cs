@@ -17,23 +17,16 @@ namespace WELVAVEX.Common.WMI.Common
         /// Name the value is reported under (RegProperty.ResultName)
         /// </summary>
         public string ResultName { get; set; }
-        public Enums.RegType RegType { get; set; }
         /// <summary>
         /// string, uint, ulong, string[] or byte[] as read, or the decoded string
         /// </summary>
         public object Value { get; set; }
-        public RegResultItem()
-        {
-            RegType = Enums.RegType.Unknown;
-        }
         public RegResultItem(string name,
             string resultName,
-            Enums.RegType regType,
             object value)
         {
             Name = name;
             ResultName = string.IsNullOrEmpty(resultName) ? name : resultName;
-            RegType = regType;
             Value = value;
         }
     }
@@ -43,21 +36,13 @@ namespace WELVAVEX.Common.WMI.Common
     /// </summary>
     public class WmiRegResult
     {
-        public Enums.RegHive RegHive { get; set; }
-        public string SubKey { get; set; }
         /// <summary>
         /// Full key name, e.g. HKEY_LOCAL_MACHINE\SOFTWARE\...
         /// </summary>
         public string RegKey { get; set; }
         public List<RegResultItem> RegResultKeys { get; set; }
-        public WmiRegResult()
-        {
-            RegResultKeys = new List<RegResultItem>();
-        }
         public WmiRegResult(Enums.RegHive regHive, string subKey)
         {
-            RegHive = regHive;
-            SubKey = subKey;
             RegKey = regHive.GetKeyName(subKey);
             RegResultKeys = new List<RegResultItem>();
         }

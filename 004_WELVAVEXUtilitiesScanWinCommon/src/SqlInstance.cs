@@ -22,7 +22,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
                 switch (Version.Substring(0, 4))
                 {
                     case "16.0":
-                        productName = "SQL Server 2021";
+                        productName = "SQL Server 2022";
                         break;
                     case "15.0":
                         productName = "SQL Server 2019";

@@ -35,7 +35,10 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                                 Publisher = regResultsItem.Publisher,
                                 Package = regResultsItem.Package,
                                 Name = keyItem.Name,
-                                Value = keyItem.Value?.ToString()
+                                // REG_MULTI_SZ strings joined with ';', REG_BINARY as hex
+                                Value = keyItem.Value is string[] strings ? string.Join(";", strings)
+                                    : keyItem.Value is byte[] bytes ? System.Convert.ToHexString(bytes)
+                                    : keyItem.Value?.ToString()
                             };
                             if (!string.IsNullOrEmpty(key.Name) && !string.IsNullOrEmpty(key.Value))
                                 comp.RegistryKeys.Add(key);

@@ -2,6 +2,7 @@ using WELVAVEX.Common.WMI;
 using WELVAVEX.Common.WMI.Common;
 using WELVAVEX.Common.WMI.Common.Enums;
 using WELVAVEX.Common.Logger;
+using WELVAVEX.Common.Logger.Enums;
 using WELVAVEX.Common.WMI.Common.Model;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 using WELVAVEX.Utilities.ScanWin.Common;
@@ -174,16 +175,31 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
         private static void RemoveNonVendorCollectedFiles(Computer comp, ILogger logger)
         {
+            var filesToRemove = RemoveNonVendorLicenseFiles(comp);
+            filesToRemove.AddRange(RemoveNonVendorLogFiles(comp));
+
+            foreach (var file in filesToRemove)
+            {
+                comp.Files.Remove(file);
+                logger.LogMessage(LogTo.FileOnly, MessageLevel.Debug, "Scan_SiemensFilesCollection",
+                    $"Removed non-Siemens {file.Description} {file.GetFullPath()} from {comp.DiscoveryDisplayName}");
+            }
         }
 
         private static List<FileInformation> RemoveNonVendorLicenseFiles(Computer comp)
         {
-            return new List<FileInformation>();
+            return comp.Files.Where(w =>
+                    w.Description.Equals("FlexLM License File", StringComparison.InvariantCultureIgnoreCase)
+                    && !w.IsFlexLmLicenseFile())
+                .ToList();
         }
 
         private static List<FileInformation> RemoveNonVendorLogFiles(Computer comp)
         {
-            return new List<FileInformation>();
+            return comp.Files.Where(w =>
+                    w.Description.Equals("FlexLM Log File", StringComparison.InvariantCultureIgnoreCase)
+                    && !w.IsFlexLmLogFile())
+                .ToList();
         }
 
         private static void RemoveSpecificFiles(Computer comp)

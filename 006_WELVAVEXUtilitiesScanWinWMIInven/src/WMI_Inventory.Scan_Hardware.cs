@@ -126,7 +126,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             {
                 var ipTokens = new StringBuilder();
                 foreach (var p in Hardware_IP.Properties)
-                    ipTokens.Append(p.GetStringValue("IPAddress"));
+                    ipTokens.Append(ipTokens.Length > 0 ? ";" : string.Empty).Append(p.GetStringValue("IPAddress"));
                 hardware.IpAddress = ipTokens.ToString();
             }
 

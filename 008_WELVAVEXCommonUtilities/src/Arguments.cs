@@ -7,7 +7,7 @@ namespace WELVAVEX.Common.Utilities.Helpers
 {
     /// <summary>
     /// Parses a whole command line (its first word is the program) into switches and their values:
-    /// -switch value, --switch value, /switch value, -switch=value, /switch:value and bare flags.
+    /// -switch value, /switch value and bare flags.
     /// Values in double quotes may hold spaces; switch names ignore case.
     /// </summary>
     public class Arguments
@@ -25,18 +25,12 @@ namespace WELVAVEX.Common.Utilities.Helpers
             // the first word is the program itself
             foreach (var word in SplitCommandLine(commandLine).Skip(1))
             {
-                if (TryGetSwitch(word, out var name, out var value))
+                if (TryGetSwitch(word, out var name))
                 {
                     currentSwitch = name;
                     if (!parameters.ContainsKey(name))
                     {
                         parameters.Add(name, new List<string>());
-                    }
-
-                    if (value != null)
-                    {
-                        parameters[name].Add(value);
-                        currentSwitch = null;
                     }
                 }
                 else if (currentSwitch != null)
@@ -108,37 +102,12 @@ namespace WELVAVEX.Common.Utilities.Helpers
             return words;
         }
 
-        private static bool TryGetSwitch(string word, out string name, out string value)
+        private static bool TryGetSwitch(string word, out string name)
         {
-            name = null;
-            value = null;
+            name = word.Length > 1 && (word.StartsWith("-") || word.StartsWith("/")) ? word.Substring(1) : null;
 
-            string rest;
-            if (word.StartsWith("--"))
-            {
-                rest = word.Substring(2);
-            }
-            else if (word.StartsWith("-") || word.StartsWith("/"))
-            {
-                rest = word.Substring(1);
-            }
-            else
-            {
-                return false;
-            }
-
-            // a switch starts with a letter or '?' ("-1" is a value)
-            if (rest.Length == 0 || !(char.IsLetter(rest[0]) || rest[0] == '?'))
-            {
-                return false;
-            }
-
-            var separator = rest.IndexOfAny(new[] { '=', ':' });
-            name = separator > 0 ? rest.Substring(0, separator) : rest;
-            value = separator > 0 ? rest.Substring(separator + 1) : null;
-
-            // "/name" or "/name:value", but not a path such as "/tmp/file"
-            return !word.StartsWith("/") || name.IndexOfAny(new[] { '/', '\\' }) < 0;
+            // "/name", but not a path such as "/tmp/file"
+            return name != null && (!word.StartsWith("/") || name.IndexOfAny(new[] { '/', '\\' }) < 0);
         }
         #endregion
     }

@@ -77,6 +77,7 @@ namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
                 DiscoverFromIpRange();
             }
 
+            var discoveredCount = _discoveredDevices.GetDiscoverdDeviceCount();
             if (!string.IsNullOrEmpty(_options.ExclusionsFile))
             {
                 AddExclusions();
@@ -87,7 +88,7 @@ namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
             Computers = devices.Select(device => device.Name).ToList();
 
             _logger.LogStatistic("Devices Discovered", devices.Count.ToString());
-            _logger.LogStatistic("Devices Excluded", (_discoveredDevices.GetDiscoverdDeviceCount() - devices.Count).ToString());
+            _logger.LogStatistic("Devices Excluded", (discoveredCount - devices.Count).ToString());
             _logger.LogMessage(LogTo.Both, MessageLevel.Info, "DeviceDiscovery", $"Discovered {devices.Count} devices to scan.");
 
             return Computers.Any();
@@ -387,6 +388,8 @@ namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
             {
                 var parts = range.Split('/');
                 var prefix = int.Parse(parts[1].Trim());
+                if (prefix < 0 || prefix > 32)
+                    throw new FormatException("the prefix length is not 0 to 32");
                 var mask = prefix == 0 ? 0u : uint.MaxValue << (32 - prefix);
                 first = ToUInt32(IPAddress.Parse(parts[0].Trim())) & mask;
                 last = first | ~mask;

@@ -70,13 +70,6 @@ namespace ScanWin
             options.AppSetting_PingFileDiscoveredDevices = ReadBool(settings, "PingFileDiscoveredDevices", false);
             options.AppSetting_ScanBatchSize = ReadInt(settings, "ScanBatchSize", 100);
             options.AppSetting_SaveAfterEachScanBatch = ReadBool(settings, "SaveAfterEachScanBatch", true);
-
-            // a scan needs at least one thread and one computer per batch
-            if (options.AppSetting_MaxThreads < 1)
-                options.AppSetting_MaxThreads = 1;
-
-            if (options.AppSetting_ScanBatchSize < 1)
-                options.AppSetting_ScanBatchSize = 1;
         }
 
         /// <summary>

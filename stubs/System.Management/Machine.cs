@@ -228,7 +228,6 @@ namespace System.Management
         // CIM_DataFile rows of the files, or Win32_Directory rows of every folder their paths imply (not drive roots)
         private IEnumerable<Row> FileRows(bool directories)
         {
-            var time = ManagementDateTimeConverter.ToDmtfDateTime(fileTime.ToLocalTime());
             var seen = new HashSet<string>(Ignore);
             foreach (var file in files.Where(f => f.Key.Length >= 3 && f.Key[1] == ':'))
             {
@@ -246,12 +245,7 @@ namespace System.Management
                         ["Drive"] = lower.Substring(0, 2),
                         ["Path"] = path.Substring(2, slash - 1).ToLowerInvariant(),
                         ["FileName"] = (dot >= 0 ? name.Substring(0, dot) : name).ToLowerInvariant(),
-                        ["Extension"] = extension,
-                        ["FileType"] = directories ? "File Folder" : extension == "exe" ? "Application"
-                            : extension == "dll" ? "Application Extension" : extension.ToUpperInvariant() + " File",
-                        ["CreationDate"] = time,
-                        ["LastModified"] = time,
-                        ["LastAccessed"] = time
+                        ["Extension"] = extension
                     };
                     if (!directories)
                     {

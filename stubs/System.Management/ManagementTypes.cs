@@ -6,9 +6,9 @@ using System.Globalization;
 namespace System.Management
 {
     #region Enums
-    public enum ImpersonationLevel { Default, Anonymous, Identify, Impersonate, Delegate }
+    public enum ImpersonationLevel { Impersonate }
 
-    public enum AuthenticationLevel { Default, None, Connect, Call, Packet, PacketIntegrity, PacketPrivacy, Unchanged }
+    public enum AuthenticationLevel { PacketPrivacy }
 
     public enum ManagementStatus
     {
@@ -26,7 +26,7 @@ namespace System.Management
         public string Username { get; set; }
         public string Password { get; set; }
         public ImpersonationLevel Impersonation { get; set; } = ImpersonationLevel.Impersonate;
-        public AuthenticationLevel Authentication { get; set; } = AuthenticationLevel.Unchanged;
+        public AuthenticationLevel Authentication { get; set; } = AuthenticationLevel.PacketPrivacy;
         public bool EnablePrivileges { get; set; }
     }
 
@@ -91,7 +91,7 @@ namespace System.Management
     #endregion
 
     #region DMTF date time
-    public static class ManagementDateTimeConverter
+    internal static class ManagementDateTimeConverter
     {
         // "yyyyMMddHHmmss.ffffff+UUU", UUU = minutes from UTC
         public static string ToDmtfDateTime(DateTime date)

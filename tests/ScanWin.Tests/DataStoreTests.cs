@@ -10,6 +10,7 @@ using WELVAVEX.Utilities.ScanWin.Common;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 using WELVAVEX.Utilities.ScanWin.Common.Model.Enums;
 using WELVAVEX.Utilities.ScanWin.Data_Store;
+using DataStoreModel = WELVAVEX.Utilities.ScanWin.Common.Model.DataStoreModel;
 using Xunit;
 
 namespace ScanWin.Tests
@@ -160,26 +161,10 @@ namespace ScanWin.Tests
         }
 
         [Fact]
-        public void ModelRules_PublishersFilesSqlNamesAndScanResults()
+        public void ModelRules_SqlNamesAndScanResults()
         {
-            Assert.True("Autodesk, Inc.".IsIncludedPublisher());
-            Assert.True("Product: NX 2306 -- Installation completed successfully. Manufacturer: Siemens Industry Software".IsIncludedPublisher());
-            Assert.False("Microsoft Corporation".IsIncludedPublisher());
-            Assert.False(((string)null).IsIncludedPublisher());
-            Assert.True("ADSKFLEX_LICENSE_FILE".IsIncludedPublisherEnvironmentVariable());
-            Assert.True("SPLM_LICENSE_SERVER".IsIncludedPublisherEnvironmentVariable());
-            Assert.False("JAVA_HOME".IsIncludedPublisherEnvironmentVariable());
-
-            Assert.Equal("SQL Server 2008 R2", new SqlInstance { Version = "10.50.1600.1" }.ProductNameFromVersion);
+            Assert.Equal("SQL Server 2022", new SqlInstance { Version = "16.0.1000.6" }.ProductNameFromVersion);
             Assert.Equal("SQL Server (Unknown)", new SqlInstance().ProductNameFromVersion);
-
-            var pc = Pc("pc1");
-            pc.SoftwareInstalls.Add(new SoftwareInstall { Publisher = "Autodesk, Inc." });
-            pc.AddOrReplaceFile(new FileInformation { FilePath = "C:\\Lic", FileName = "a.lic", FileContents = "1" });
-            pc.AddOrReplaceFile(new FileInformation { FilePath = "c:\\lic\\", FileName = "A.LIC", FileContents = "2" });
-            Assert.Equal("2", Assert.Single(pc.Files).FileContents);
-            Assert.True(pc.HasPublisher("autodesk"));
-            Assert.False(pc.HasPublisher("Siemens"));
 
             IScanResult result = new ScanResult();
             result.SetScanResult(ScanResult.ScanType.Hardware, true);

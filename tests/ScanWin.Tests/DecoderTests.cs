@@ -88,7 +88,7 @@ namespace ScanWin.Tests
         [InlineData(@"C:\Licences\adsk.lic", @"C:\Licences\adsk.lic")]
         public void DecodeRegResultItemValue_AutodeskNetworkType_GivesServerModel(string value, string expected)
         {
-            var item = new RegResultItem("ADSKFLEX_LICENSE_FILE", "NetworkType", RegType.REG_SZ, value);
+            var item = new RegResultItem("ADSKFLEX_LICENSE_FILE", "NetworkType", value);
 
             item.DecodeRegResultItemValue(RegDecode.AutodeskNetworkType);
 

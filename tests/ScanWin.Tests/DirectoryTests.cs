@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using WELVAVEX.Common.Logger.Serilog;
 using WELVAVEX.Common.WMI.Common;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 using WELVAVEX.Utilities.ScanWin.Data_Store;
@@ -92,17 +94,23 @@ namespace ScanWin.Tests
         {
             Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4" }, Discover(o => o.DiscoveryIpRange = "127.0.0.2-4"));
             Assert.Equal(DiscoverySourceType.IPRange, DataStore.Instance.GetComputer("127.0.0.3", null, null).DiscoverySource);
+            Assert.Empty(Discover(o => o.DiscoveryIpRange = "10.1.2.0/33"));
         }
 
-        [Fact]
-        public void Discover_Exclusions_NeverScanned()
+        [Fact] // J6
+        public void Discover_Exclusions_NeverScannedAndCountedWhenDiscovered()
         {
-            Assert.Equal(new[] { "127.0.0.2", "127.0.0.4", "ex01.corp.example" }, Discover(o =>
+            Assert.Equal(new[] { "localhost", "nohost.invalid" }, Discover(o =>
             {
-                o.AdDomain = "corp.example";
-                o.DiscoveryIpRange = "127.0.0.2-4";
+                o.DeviceFile = Path.Combine(DataFolder, "devices.txt");
                 o.ExclusionsFile = Path.Combine(DataFolder, "exclusions.txt");
             }));
+
+            // pc01.corp.example of the exclusions was never discovered
+            var nfo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "-MRNFO.xml");
+            Serilogger.Instance.Save(nfo);
+            Assert.Equal("1", XDocument.Load(nfo).Root.Element("Statistics").Elements().Single(x => (string)x.Attribute("Name") == "Devices Excluded").Attribute("Value").Value);
+            File.Delete(nfo);
         }
     }
 }

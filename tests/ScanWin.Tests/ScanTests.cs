@@ -60,6 +60,7 @@ namespace ScanWin.Tests
             Assert.Equal("2.0, 0, 1.59", comp.Hardware.TpmModule.Spec);
             Assert.True(comp.Hardware.MsSCL);
             Assert.Equal(new DateTime(2021, 1, 1, 1, 0, 0), comp.Hardware.OriginalWindowsInstallDate);
+            Assert.Equal("10.0.0.21;192.168.1.5;fe80::1", comp.Hardware.IpAddress);
             var install = Assert.Single(comp.SoftwareInstalls);
             Assert.Equal("AutoCAD 2024 - English", install.Product);
             Assert.Equal(new DateTime(2024, 1, 15), install.InstallDate);
@@ -89,7 +90,8 @@ namespace ScanWin.Tests
         public void RegistryScan_KeepsThePackagesValues()
         {
             var comp = Scan("ws01", "-registryscan " + StandInComputers.Data + "registry.xml");
-            Assert.Equal("27000@srv01", Assert.Single(comp.RegistryKeys, k => k.Package == "Common Licensing").Value);
+            Assert.Equal(new[] { "27000@srv01", "27000@srv01;27000@srv02", "0A1B" },
+                comp.RegistryKeys.Where(k => k.Package == "Common Licensing").Select(k => k.Value));
         }
 
         [Fact] // J10
@@ -173,10 +175,16 @@ namespace ScanWin.Tests
         [Fact] // J20
         public void SiemensScan_CollectsSiemensFilesBesideTheFoundOnes()
         {
-            var names = Scan("srv01", "-siemens -filepackage " + StandInComputers.Data + "files.xml").Files.Select(f => f.FileName).ToList();
+            var files = Scan("srv01", "-siemens -filepackage " + StandInComputers.Data + "files.xml").Files;
+            var names = files.Select(f => f.FileName).ToList();
             Assert.Contains("ugslmd.log", names);
             Assert.Contains("splm_old.dat", names);
             Assert.DoesNotContain("adskflex.log", names);
+            // FlexLM licence files of other vendors, and text that is no licence, are taken out
+            Assert.DoesNotContain("adsk_other.lic", names);
+            Assert.DoesNotContain("readme.txt", names);
+            // the package's licence file, found again, keeps what was decoded from it
+            Assert.Contains(files.Single(f => f.FileName == "splm8.lic").DecodedContents, d => d.Description == "VendorDaemon" && d.Product == "ugslmd");
         }
     }
 }

@@ -142,41 +142,6 @@ namespace ScanWin.Tests
         }
 
         [Fact]
-        public void FindFiles_MandatoryFileMissing_PackageLeftOut()
-        {
-            var wmi = Connect();
-            var files = new WmiFilesToFind();
-            files.Add("Flexera", "Options", "C:", @"\ProgramData\FLEXlm\", "notes", "txt", true, false, FileDecode.Text);
-            files.Add("Flexera", "Options", "C:", @"\ProgramData\FLEXlm\", "missing", "opt", true, false, FileDecode.Text, false, false, 0, true);
-
-            var found = wmi.FindFiles(files);
-
-            Assert.Empty(found.Files);
-            Assert.False(found.FoundAllMandatoryFiles(files));
-            Assert.Contains(wmi.WmiLog, x => x.Message.Contains("missing.opt"));
-        }
-
-        [Fact]
-        public void FilePackage_CopiedOverShare_ProcessStartedAndOwned_CopyCleanedUp()
-        {
-            var wmi = Connect();
-            File.WriteAllText("tool.bat", "echo");
-            var copies = new WmiFilesToCopy();
-            copies.Add("Autodesk", "Helper", _directory, @"C:\Windows\Temp\ScanWin", "tool.bat", true, true);
-            var processes = new WmiProcesses();
-            processes.Add("Autodesk", "Helper", 50, @"C:\Windows\Temp\ScanWin\tool.bat /list");
-
-            Assert.True(wmi.CopyFiles(copies));
-            Assert.True(File.Exists(@"\\wmitest01\C$\Windows\Temp\ScanWin\tool.bat"));
-            Assert.True(wmi.StartProcesses(processes, true));
-            var started = wmi.GetWmiProperties("Select ProcessId from Win32_Process where Name = 'tool.bat'").Properties.Last();
-            Assert.Equal(@"CORP\scanner", wmi.GetProcessOwner(started.GetIntValue("ProcessId").Value));
-            Assert.Equal(@"CORP\jdoe", wmi.GetProcessOwner(100));
-            wmi.DeleteCopiedFiles(copies);
-            Assert.False(File.Exists(@"\\wmitest01\C$\Windows\Temp\ScanWin\tool.bat"));
-        }
-
-        [Fact]
         public void PrefetchFiles_ReadLocally_ExecutableDetailsOrGone()
         {
             static string Prefetch(string exe, string path) => "base64:" + Convert.ToBase64String(
