@@ -183,7 +183,7 @@ namespace ScanWin.Tests
             // FlexLM licence files of other vendors, and text that is no licence, are taken out
             Assert.DoesNotContain("adsk_other.lic", names);
             Assert.DoesNotContain("readme.txt", names);
-            // the package's licence file, found again, keeps what was decoded from it
+            // the package's licence file, found again by the sweep, still has its vendor daemon
             Assert.Contains(files.Single(f => f.FileName == "splm8.lic").DecodedContents, d => d.Description == "VendorDaemon" && d.Product == "ugslmd");
         }
     }
