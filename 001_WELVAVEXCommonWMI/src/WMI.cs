@@ -236,8 +236,9 @@ namespace WELVAVEX.Common.WMI
         private List<ManagementObject> Query(string wmiNamespace, string wmiQuery)
         {
             using (var searcher = new ManagementObjectSearcher(GetScope(wmiNamespace), new ObjectQuery(wmiQuery)))
+            using (var collection = searcher.Get())
             {
-                return searcher.Get().Cast<ManagementObject>().ToList();
+                return collection.Cast<ManagementObject>().ToList();
             }
         }
 

@@ -77,18 +77,25 @@ namespace WELVAVEX.Common.WMI.Common
             var activeUserDnsDomain = Environment.GetEnvironmentVariable("USERDNSDOMAIN");
 
             return UserName.Equals(activeUserName, StringComparison.InvariantCultureIgnoreCase)
-                && (Domain.Equals(userDomainName, StringComparison.InvariantCultureIgnoreCase)
-                    || Domain.Equals(activeUserDnsDomain, StringComparison.InvariantCultureIgnoreCase));
+                && (string.Equals(Domain, userDomainName, StringComparison.InvariantCultureIgnoreCase)
+                    || string.Equals(Domain, activeUserDnsDomain, StringComparison.InvariantCultureIgnoreCase));
             
         }
         public bool ValidateCredential()
         {
-            using (var pc = new PrincipalContext(ContextType.Domain))
+            try
             {
-                if (pc.ValidateCredentials(Domain + "\\" + UserName, PlainTextPassword))
+                using (var pc = new PrincipalContext(ContextType.Domain))
                 {
-                    return true;
+                    if (pc.ValidateCredentials(Domain + "\\" + UserName, PlainTextPassword))
+                    {
+                        return true;
+                    }
                 }
+            }
+            catch (PrincipalServerDownException)
+            {
+                // no domain controller (e.g. a workgroup computer): the local accounts below
             }
 
             using (var pc = new PrincipalContext(ContextType.Machine))

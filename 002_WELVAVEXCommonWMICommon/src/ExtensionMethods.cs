@@ -49,9 +49,7 @@ namespace WELVAVEX.Common.WMI.Common
                 return null;
             }
 
-            int.TryParse(properties[propertyName], out var result);
-
-            return result;
+            return int.TryParse(properties[propertyName], out var result) ? result : (int?)null;
         }
         public static long? GetLongValue(this Dictionary<string, string> properties, string propertyName)
         {
@@ -60,9 +58,7 @@ namespace WELVAVEX.Common.WMI.Common
                 return null;
             }
 
-            long.TryParse(properties[propertyName], out var result);
-
-            return result;
+            return long.TryParse(properties[propertyName], out var result) ? result : (long?)null;
         }
         public static DateTime? GetDateTimeValue(this Dictionary<string, string> properties, string propertyName)
         {
@@ -118,35 +114,35 @@ namespace WELVAVEX.Common.WMI.Common
             if (packageSubKey.Name.StartsWith("HKEY_LOCAL_MACHINE", StringComparison.InvariantCultureIgnoreCase))
             {
                 regHive = RegHive.HKEY_LOCAL_MACHINE;
-                subKey = packageSubKey.Name.Replace("HKEY_LOCAL_MACHINE\\", string.Empty);
+                subKey = packageSubKey.Name.Replace("HKEY_LOCAL_MACHINE\\", string.Empty, StringComparison.InvariantCultureIgnoreCase);
                 return true;
             }
 
             if (packageSubKey.Name.StartsWith("HKEY_CURRENT_USER", StringComparison.InvariantCultureIgnoreCase))
             {
                 regHive = RegHive.HKEY_CURRENT_USER;
-                subKey = packageSubKey.Name.Replace("HKEY_CURRENT_USER\\", string.Empty);
+                subKey = packageSubKey.Name.Replace("HKEY_CURRENT_USER\\", string.Empty, StringComparison.InvariantCultureIgnoreCase);
                 return true;
             }
 
             if (packageSubKey.Name.StartsWith("HKEY_CLASSES_ROOT", StringComparison.InvariantCultureIgnoreCase))
             {
                 regHive = RegHive.HKEY_CLASSES_ROOT;
-                subKey = packageSubKey.Name.Replace("HKEY_CLASSES_ROOT\\", string.Empty);
+                subKey = packageSubKey.Name.Replace("HKEY_CLASSES_ROOT\\", string.Empty, StringComparison.InvariantCultureIgnoreCase);
                 return true;
             }
 
             if (packageSubKey.Name.StartsWith("HKEY_CURRENT_CONFIG", StringComparison.InvariantCultureIgnoreCase))
             {
                 regHive = RegHive.HKEY_CURRENT_CONFIG;
-                subKey = packageSubKey.Name.Replace("HKEY_CURRENT_CONFIG\\", string.Empty);
+                subKey = packageSubKey.Name.Replace("HKEY_CURRENT_CONFIG\\", string.Empty, StringComparison.InvariantCultureIgnoreCase);
                 return true;
             }
 
             if (packageSubKey.Name.StartsWith("HKEY_USERS", StringComparison.InvariantCultureIgnoreCase))
             {
                 regHive = RegHive.HKEY_USERS;
-                subKey = packageSubKey.Name.Replace("HKEY_USERS\\", string.Empty);
+                subKey = packageSubKey.Name.Replace("HKEY_USERS\\", string.Empty, StringComparison.InvariantCultureIgnoreCase);
                 return true;
             }
 

@@ -47,7 +47,7 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
                     dn = dn.GetDomainFromDn(); // converting domain DN>URL
 
                 // create the object to request the current domain. Can use 'domain.com' or 'dc=domain,dc=com'
-                var entry = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", dn));
+                using var entry = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", dn));
                 if (!string.IsNullOrEmpty(_options.UserName))
                 {
                     entry.Username = _options.UserName;
@@ -55,7 +55,7 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
                 }
 
                 // create the LDAP call to find servers in the configuration naming context.
-                var entry2 = new DirectoryEntry(string.Format("LDAP://{0}/{1}", dn,
+                using var entry2 = new DirectoryEntry(string.Format("LDAP://{0}/{1}", dn,
                     entry.Properties["configurationNamingContext"].Value.ToString()));
                 if (!string.IsNullOrEmpty(_options.UserName))
                 {
@@ -64,11 +64,11 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
                 }
 
                 // add the search filter for Exchange servers
-                var searcher = new DirectorySearcher(entry2,
+                using var searcher = new DirectorySearcher(entry2,
                     "(&(objectClass=msExchExchangeServer))");
 
                 // Get all the computer objects.
-                var allServers = searcher.FindAll();
+                using var allServers = searcher.FindAll();
 
                 // Loop through each directory entry, pull out pertinent details.
                 GetExchangeServers(allServers);
@@ -132,7 +132,7 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
 
                 var _E = new ExchangeServer();
 
-                var _DE = _de.GetDirectoryEntry();
+                using var _DE = _de.GetDirectoryEntry();
 
                 if (_DE == null || _DE.Properties == null || _DE.Properties.Count == 0)
                 {

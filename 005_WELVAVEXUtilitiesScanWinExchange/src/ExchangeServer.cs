@@ -44,7 +44,7 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
                     lStrRoles = @"Client Access Role,Unified Messaging Role";
                     break;
                 case 54:
-                    lStrRoles = @"Mailbox Role";
+                    lStrRoles = @"Client Access Role,Hub Transport Role,Mailbox Role,Unified Messaging Role";
                     break;
                 case 16385:
                     lStrRoles = @"Client Access Role";

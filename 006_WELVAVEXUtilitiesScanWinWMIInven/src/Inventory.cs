@@ -449,6 +449,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     //wait for completion of the task - this could lead to a hung thread unless the completed tasks are disposed of correctly.
                     if (!task.Wait(TimeSpan.FromSeconds(_options.AppSetting_ScanTimeout)))
                     {
+                        localCancellationTokenSource.Cancel();
                         if (comp != null)
                         {
                             var msg = $"Timeout after {_options.AppSetting_ScanTimeout} seconds.";
@@ -467,6 +468,8 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     var ae = ex.GetBaseException();
                     _logger.LogMessage(LogTo.FileOnly, MessageLevel.Error, "WMI_Inventory", $"Error processing {computerName}: {ae.Message}");
+                    if (ae is OutOfMemoryException || ae is OperationCanceledException)
+                        throw ae;
                 }
             }
         }

@@ -40,9 +40,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     // remove duplicate command lines starting with the name of the application
                     var fileName = System.IO.Path.GetFileName(runningProcess.ExecutablePath);
-                    if (string.IsNullOrEmpty(fileName))
-                        continue;
-                    var pos = runningProcess.CommandLine.IndexOf(fileName);
+                    var pos = string.IsNullOrEmpty(fileName) ? -1 : runningProcess.CommandLine.IndexOf(fileName);
                     if (pos > -1)
                         runningProcess.CommandLine = runningProcess.CommandLine.Substring(pos + fileName.Length)
                             ?.TrimStart('"', ' ');

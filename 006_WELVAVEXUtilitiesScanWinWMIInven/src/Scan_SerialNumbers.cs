@@ -110,7 +110,8 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                             if (!content.Type.Equals(serial.Type, System.StringComparison.InvariantCultureIgnoreCase) &&
                                 !(serial.Type.Equals("STANDALONE", System.StringComparison.InvariantCultureIgnoreCase) &&
                                   content.Type.Equals("MSSA", System.StringComparison.InvariantCultureIgnoreCase)) &&
-                                !(serial.Type.Equals("USER", System.StringComparison.InvariantCultureIgnoreCase)))
+                                !(serial.Type.Equals("USER", System.StringComparison.InvariantCultureIgnoreCase) &&
+                                  content.Type.Equals("STANDALONE", System.StringComparison.InvariantCultureIgnoreCase)))
                                 continue;
                             if (!serial.Type.Equals("USER", System.StringComparison.InvariantCultureIgnoreCase))
                             {

@@ -16,7 +16,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 {
     internal static class Scan_SiemensFilesCollection
     {
-        private const string CHECKIFLOGFILEREGEXPATTERN = @"(?im:)(?:\A|\s)\d{1,2}:\d{1,2}:\d{1,2}\s\((?:ugslmd|saltd|cdlmd|eds_id10|eds_id11|esplmd|lms|mgcld|mtid|rchtech|rlm|sdrc_sec|selmd|tecno|uglmd|vistagy|vpdaemon04|vpdaemon05|vpdaemon06|mgc|ugs|siemens)\)\s.*?";
+        private const string CHECKIFLOGFILEREGEXPATTERN = @"(?im)(?:\A|\s)\d{1,2}:\d{1,2}:\d{1,2}\s\((?:ugslmd|saltd|cdlmd|eds_id10|eds_id11|esplmd|lms|mgcld|mtid|rchtech|rlm|sdrc_sec|selmd|tecno|uglmd|vistagy|vpdaemon04|vpdaemon05|vpdaemon06|mgc|ugs|siemens)\)\s.*?";
 
         public static void DoScan(Computer comp, WMI wmi, ILogger logger)
         {

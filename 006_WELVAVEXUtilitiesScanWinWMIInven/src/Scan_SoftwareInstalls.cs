@@ -177,14 +177,14 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
             else if (installDate.Length == 28)
             {
-                if (DateTime.TryParseExact(installDate, "ddd MMM dd HH:mm:ss " + installDate.Substring(20, 3) + " yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out var parsedDate))
+                if (DateTime.TryParseExact(installDate, "ddd MMM dd HH:mm:ss '" + installDate.Substring(20, 3) + "' yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out var parsedDate))
                 {
                     return parsedDate;
                 }
             }
             else if (installDate.Length == 29)
             {
-                if (DateTime.TryParseExact(installDate, "ddd MMM dd HH:mm:ss " + installDate.Substring(20, 4) + " yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out var parsedDate))
+                if (DateTime.TryParseExact(installDate, "ddd MMM dd HH:mm:ss '" + installDate.Substring(20, 4) + "' yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out var parsedDate))
                 {
                     return parsedDate;
                 }

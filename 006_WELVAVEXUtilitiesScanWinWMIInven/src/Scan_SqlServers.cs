@@ -62,7 +62,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             //Add any instances not already found by WMI - local only
             if (sqlInstances2.Any())
                 foreach (SqlInstance sri in sqlInstances2)
-                    if (!sqlInstances.Exists(w => w.InstanceName.Equals(sri.InstanceName, StringComparison.InvariantCultureIgnoreCase)))
+                    if (!sqlInstances.Exists(w => string.Equals(w.InstanceName, sri.InstanceName, StringComparison.InvariantCultureIgnoreCase)))
                         sqlInstances.Add(sri);
 
             comp.SqlInstances = sqlInstances;
@@ -160,7 +160,8 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
             catch
             {
-                // ignored
+                // ignored: no instance without its setup key
+                wid = null;
             }
 
             return wid;

@@ -247,7 +247,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             {
                 result = GetTpmModuleFromWmi(wmi);
             }
-            catch (System.Management.ManagementException ex) when (ex.HResult == -2146233087) 
+            catch (System.Management.ManagementException ex) when (ex.ErrorCode == System.Management.ManagementStatus.AccessDenied) 
             {
                 logger.LogMessage(LogTo.File, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
                     $"Insufficient permissions to access TPM details on {comp.Name}");
@@ -270,7 +270,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 });
             }
             
-            if (result == null)
+            if (result == null || result.IsPresent != true)
             {
                 try
                 {
@@ -515,7 +515,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                                 ?.ToString()
                         };
                         var installDate = (uint)result.WmiRegResultItems.FirstOrDefault()?.GetRegKeyValue("InstallDate");
-                        var dtDateTime = new DateTime(1970, 1, 1, 1, 0, 0, DateTimeKind.Utc);
+                        var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                         val.InstallDate = dtDateTime.AddSeconds(installDate);
                         windowsInstallTokens.Add(val);
                     }

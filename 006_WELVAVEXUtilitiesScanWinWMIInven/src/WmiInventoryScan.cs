@@ -516,7 +516,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             // Set a last scan message
             if (comp.ErrorOccurred && string.IsNullOrEmpty(comp.ErrorMessage))
                 comp.ErrorMessage = "Completed with errors";
-            else
+            else if (!comp.ErrorOccurred)
                 comp.LastSuccessfulScan = comp.ScanFinish; // so didn't error, update last full scan date.
 
             _datastore.AddComputer(comp);

@@ -81,6 +81,7 @@ namespace NamedPipesHelper
                             pipeServer.WaitForPipeDrain();
                             pipeServer.Disconnect();
                         }
+                        pipeServer.Dispose();
                     }
                 }
                 while (!CancellationTokenSource.IsCancellationRequested);
@@ -112,13 +113,17 @@ namespace NamedPipesHelper
             {
                 if (disposing)
                 {
-                    /* make sure we drain all requests before closing the connection */
-                    pipeServer.WaitForPipeDrain();
+                    /* stop the server's loop */
+                    CancellationTokenSource.Cancel();
 
-                    if (pipeServer.IsConnected)
+                    if (pipeServer != null && pipeServer.IsConnected)
                     {
+                        /* make sure we drain all requests before closing the connection */
+                        pipeServer.WaitForPipeDrain();
                         pipeServer.Disconnect();
                     }
+
+                    pipeServer?.Dispose();
                 }
 
                 disposedValue = true;

@@ -151,7 +151,7 @@ namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
 
             try
             {
-                var entry = new DirectoryEntry("LDAP://" + domain);
+                using var entry = new DirectoryEntry("LDAP://" + domain);
                 if (!string.IsNullOrEmpty(_options.UserName))
                 {
                     entry.Username = _options.UserName;
@@ -166,7 +166,7 @@ namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
                 }
                 filter += ")";
 
-                var searcher = new DirectorySearcher(entry, filter);
+                using var searcher = new DirectorySearcher(entry, filter);
                 searcher.PageSize = AD_PAGE_SIZE;
                 searcher.PropertiesToLoad.AddRange(new[] { "cn", "dNSHostName", "operatingSystem", "operatingSystemVersion", "operatingSystemServicePack",
                     "userAccountControl", "lastLogonTimestamp", "description", "location", "distinguishedName", "whenCreated" });

@@ -5,7 +5,7 @@ using System.DirectoryServices.Protocols;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private PropertyCollection _properties;
 
@@ -82,6 +82,11 @@ namespace System.DirectoryServices
                     throw DirectoryServer.Translate(ex);
                 }
             }
+        }
+
+        public void Dispose()
+        {
+            _properties = null;
         }
 
         #endregion

@@ -7,7 +7,7 @@ using System.DirectoryServices.Protocols;
 
 namespace System.DirectoryServices
 {
-    public class DirectorySearcher
+    public class DirectorySearcher : IDisposable
     {
         private readonly DirectoryEntry _searchRoot;
         private readonly string _filter;
@@ -95,6 +95,11 @@ namespace System.DirectoryServices
                 }
             }
             return null;
+        }
+
+        public void Dispose()
+        {
+            PropertiesToLoad.Clear();
         }
 
         #endregion

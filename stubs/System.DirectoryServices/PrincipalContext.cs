@@ -1,6 +1,7 @@
 // Stand-in for System.DirectoryServices.AccountManagement.PrincipalContext and ContextType on non-Windows hosts.
 // A Domain context validates credentials by binding to the LDAP server of SCANWIN_LDAP_SERVER as the account
 // (DOMAIN\user by sAMAccountName, user@domain by userPrincipalName); see DirectoryServer.cs and stubs/README.md.
+// A Domain context needs a reachable directory server, else its constructor throws PrincipalServerDownException.
 // A Machine context stands for the local Windows account database (SAM), which the stand-in host does not have:
 // it holds no accounts, so it refuses every credential. Only the members ScanWin calls.
 using System.DirectoryServices;
@@ -22,6 +23,20 @@ namespace System.DirectoryServices.AccountManagement
         public PrincipalContext(ContextType contextType)
         {
             _contextType = contextType;
+
+            if (contextType == ContextType.Domain)
+            {
+                try
+                {
+                    using (DirectoryServer.Connect(null, null))
+                    {
+                    }
+                }
+                catch (COMException ex)
+                {
+                    throw new PrincipalServerDownException(ex.Message);
+                }
+            }
         }
 
         /// <summary>
@@ -55,6 +70,13 @@ namespace System.DirectoryServices.AccountManagement
         public void Dispose()
         {
             _disposed = true;
+        }
+    }
+
+    public class PrincipalServerDownException : Exception
+    {
+        public PrincipalServerDownException(string message) : base(message)
+        {
         }
     }
 }

@@ -13,6 +13,7 @@ namespace System.Management
     public enum ManagementStatus
     {
         NotFound = unchecked((int)0x80041002),
+        AccessDenied = unchecked((int)0x80041003),
         InvalidNamespace = unchecked((int)0x8004100E),
         InvalidClass = unchecked((int)0x80041010),
         InvalidQuery = unchecked((int)0x80041017),
@@ -80,6 +81,7 @@ namespace System.Management
             switch (status)
             {
                 case ManagementStatus.NotFound: return "Not found ";
+                case ManagementStatus.AccessDenied: return "Access denied ";
                 case ManagementStatus.InvalidNamespace: return "Invalid namespace ";
                 case ManagementStatus.InvalidClass: return "Invalid class ";
                 case ManagementStatus.InvalidQuery: return "Invalid query ";

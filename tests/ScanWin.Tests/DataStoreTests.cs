@@ -161,8 +161,14 @@ namespace ScanWin.Tests
         }
 
         [Fact]
-        public void ModelRules_SqlNamesAndScanResults()
+        public void ModelRules_SqlNamesScanResultsAndFilesFoundAgain()
         {
+            var comp = new Computer();
+            comp.AddOrReplaceFile(new FileInformation { FilePath = @"C:\Flex", FileName = "a.lic", DecodedContents = { new FileDecodedContents { Product = "old" } } });
+            comp.AddOrReplaceFile(new FileInformation { FilePath = @"C:\Flex", FileName = "a.lic", DecodedContents = { new FileDecodedContents { Product = "new" } } });
+            comp.AddOrReplaceFile(new FileInformation { FilePath = @"C:\Flex", FileName = "a.lic" });
+            Assert.Equal("new", Assert.Single(Assert.Single(comp.Files).DecodedContents).Product);
+
             Assert.Equal("SQL Server 2022", new SqlInstance { Version = "16.0.1000.6" }.ProductNameFromVersion);
             Assert.Equal("SQL Server (Unknown)", new SqlInstance().ProductNameFromVersion);
 

@@ -52,6 +52,7 @@ namespace ScanWin.Tests
             Assert.Equal("Client Access Role,Mailbox Role", servers[0].GetRoles());
             Assert.Equal("Standard", servers[1].GetEdition());
             Assert.Equal("Client Access Role,Hub Transport Role,Mailbox Role", servers[1].GetRoles());
+            Assert.Equal("Client Access Role,Hub Transport Role,Mailbox Role,Unified Messaging Role", new ExchangeServer { RolesCode = 54 }.GetRoles());
         }
 
         [Fact]
@@ -60,6 +61,20 @@ namespace ScanWin.Tests
             Assert.True(new Credential(USER, PASSWORD).ValidateCredential());
             Assert.True(new Credential("scanner@corp.example", PASSWORD).ValidateCredential());
             Assert.False(new Credential(USER, "wrong").ValidateCredential());
+            // the active user's name without a domain, on a computer outside a DNS domain
+            Assert.True(new Credential(Environment.UserName, PASSWORD).IsActiveUser());
+
+            // without a domain controller the local accounts are asked (the stand-in has none)
+            var server = Environment.GetEnvironmentVariable("SCANWIN_LDAP_SERVER");
+            Environment.SetEnvironmentVariable("SCANWIN_LDAP_SERVER", null);
+            try
+            {
+                Assert.False(new Credential("localadmin", PASSWORD).ValidateCredential());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SCANWIN_LDAP_SERVER", server);
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using NamedPipesHelper;
 using WELVAVEX.Common.Logger.Enums;
@@ -50,6 +51,21 @@ namespace ScanWin.Tests
             Assert.Equal(Enums.CommandType.Quit, message.CommandType);
             Assert.DoesNotContain("\n", encoded);
             Assert.Equal((Enums.CommandType.Quit, Enums.ResponseType.OK, "a b"), (response.CommandType, response.ResponseType, response.Content));
+        }
+
+        [Fact] // J29
+        public void NamedPipeServer_StopServer_EndsTheWaitingServer()
+        {
+            new NamedPipeServer(new CancellationTokenSource()).StopServer();
+
+            var cancellationTokenSource = new CancellationTokenSource();
+            var server = new NamedPipeServer(cancellationTokenSource);
+            var task = server.StartServer("ScanWinTest" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Thread.Sleep(500); // waiting for a client
+
+            server.StopServer();
+            Assert.True(cancellationTokenSource.IsCancellationRequested);
+            Assert.True(SpinWait.SpinUntil(() => task.IsCompleted, 5000));
         }
     }
 }

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using ScanWin;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
+using WELVAVEX.Utilities.ScanWin.Data_Store;
+using WELVAVEX.Utilities.ScanWin.WMI_Inventory;
 using Xunit;
 
 namespace ScanWin.Tests
@@ -72,6 +75,33 @@ namespace ScanWin.Tests
                 Assert.Contains(computers, c => c.Contains("WS01") && c.Contains("Microsoft Windows 11 Pro"));
                 Assert.Contains(computers, c => c.StartsWith("locked01") && c.Contains("Access is denied"));
             }
+        }
+
+        [Fact] // J2
+        public void PerformInventory_StopsAScanThatOutlastsScanTimeout()
+        {
+            // a file package whose tool runs for 3 seconds, past a ScanTimeout of 1
+            File.WriteAllText("ws-slow01.json", File.ReadAllText(StandInComputers.Data + "ws01.json").Replace(@"""Name"": ""WS01""", @"""Name"": ""WS-SLOW01"""));
+            File.WriteAllText("slow.xml", @"<FilePackages><Publisher Name=""Autodesk""><Package Name=""Slow Tool""><Process Script=""C:\Windows\Temp\slow.cmd"" WaitMs=""3000"" /></Package></Publisher></FilePackages>");
+            Environment.SetEnvironmentVariable("SCANWIN_WMI_MACHINES", _computers.Folder);
+            Program.ReadAppSettings(Options.Instance);
+            Program.ReadCommandLine(Options.Instance, new[] { "-computer", "ws-slow01", "-scanall", "-user", @"CORP\scanner", "-password", "Scan!2024", "-filepackage", Path.GetFullPath("slow.xml"), "-processes" });
+            var timeout = Options.Instance.AppSetting_ScanTimeout;
+            Options.Instance.AppSetting_ScanTimeout = 1;
+            try
+            {
+                new Inventory().PerformInventory();
+                Thread.Sleep(4000); // a scan left running has reached its next steps by now
+            }
+            finally
+            {
+                Options.Instance.AppSetting_ScanTimeout = timeout;
+            }
+
+            // the scan stopped after the file package: its running processes were never read
+            var comp = DataStore.Instance.GetComputer("ws-slow01", null, null);
+            Assert.Equal("Timeout after 1 seconds.", comp.ErrorMessage);
+            Assert.Empty(comp.RunningProcesses);
         }
 
         [Fact] // J7

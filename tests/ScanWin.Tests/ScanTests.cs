@@ -59,7 +59,7 @@ namespace ScanWin.Tests
             Assert.Equal(16, comp.Hardware.CpuLogical);
             Assert.Equal("2.0, 0, 1.59", comp.Hardware.TpmModule.Spec);
             Assert.True(comp.Hardware.MsSCL);
-            Assert.Equal(new DateTime(2021, 1, 1, 1, 0, 0), comp.Hardware.OriginalWindowsInstallDate);
+            Assert.Equal(new DateTime(2021, 1, 1), comp.Hardware.OriginalWindowsInstallDate);
             Assert.Equal("10.0.0.21;192.168.1.5;fe80::1", comp.Hardware.IpAddress);
             var install = Assert.Single(comp.SoftwareInstalls);
             Assert.Equal("AutoCAD 2024 - English", install.Product);
@@ -138,6 +138,20 @@ namespace ScanWin.Tests
             var processes = Scan("ws01", "-processes").RunningProcesses;
             Assert.Equal("/product ACAD", Assert.Single(processes, p => p.Name == "acad.exe").CommandLine);
             Assert.DoesNotContain(processes, p => p.Name == "svchost.exe");
+        }
+
+        [Fact] // J15
+        public void FailedScanStep_LeavesTheComputerWithoutASuccessfulScan()
+        {
+            // a process that the computer lists without its creation date
+            File.WriteAllText("ws-failed01.json", @"{ ""Classes"": { ""root\\cimv2"": { ""Win32_Process"": [ { ""Name"": ""app.exe"", ""ProcessId"": 10, ""ParentProcessId"": 1 } ] } } }");
+            Environment.SetEnvironmentVariable("SCANWIN_WMI_MACHINES", _computers.Folder);
+            Program.ReadCommandLine(Options.Instance, new[] { "-scanall", "-processes", "-user", @"CORP\scanner", "-password", "Scan!2024" });
+            Computer comp = null;
+            comp = new WmiInventoryScan().InventoryComputer("ws-failed01", new CancellationTokenSource(), CancellationToken.None, ref comp);
+
+            Assert.StartsWith("Error collecting RunningProcess", comp.ErrorMessage);
+            Assert.Null(comp.LastSuccessfulScan);
         }
 
         [Fact] // J16

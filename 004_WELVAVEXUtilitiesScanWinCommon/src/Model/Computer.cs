@@ -226,8 +226,8 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             var index = Files.FindIndex(f => string.Equals(f.GetFullPath(), file.GetFullPath(), StringComparison.InvariantCultureIgnoreCase));
             if (index >= 0)
             {
-                // a file found again keeps what was decoded from it
-                if (Files[index].DecodedContents.Any())
+                // a file found again without decoded contents keeps what was decoded from it
+                if (Files[index].DecodedContents.Any() && !file.DecodedContents.Any())
                     file.DecodedContents = Files[index].DecodedContents;
                 Files[index] = file;
             }
