@@ -112,7 +112,7 @@ namespace ScanWin.Tests
             Assert.Empty(Discover(o => o.DiscoveryIpRange = "10.1.2.0/33"));
         }
 
-        [Fact] // J6
+        [Fact]
         public void Discover_Exclusions_NeverScannedAndCountedWhenDiscovered()
         {
             Assert.Equal(new[] { "localhost", "nohost.invalid" }, Discover(o =>

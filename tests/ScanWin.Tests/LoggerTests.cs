@@ -53,7 +53,7 @@ namespace ScanWin.Tests
             Assert.Equal((Enums.CommandType.Quit, Enums.ResponseType.OK, "a b"), (response.CommandType, response.ResponseType, response.Content));
         }
 
-        [Fact] // J29
+        [Fact]
         public void NamedPipeServer_StopServer_EndsTheWaitingServer()
         {
             new NamedPipeServer(new CancellationTokenSource()).StopServer();

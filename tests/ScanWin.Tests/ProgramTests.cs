@@ -17,7 +17,7 @@ namespace ScanWin.Tests
 
         public void Dispose() => _computers.Dispose();
 
-        [Fact] // J1
+        [Fact]
         public void Main_ShowsUsageWhenAskedOrWhenNothingIsAsked()
         {
             var output = new StringWriter();
@@ -57,7 +57,7 @@ namespace ScanWin.Tests
             Assert.Equal(30, options.Maintenance_RemoveOldComputers);
         }
 
-        [Fact] // J3, J24, J26, J27, J30
+        [Fact]
         public void Main_ScansADeviceFileIntoReportsAndAZip()
         {
             var code = Program.Main(new[] { "-devicefile", StandInComputers.Data + "devices.txt", "-user", @"CORP\scanner", "-password", "Scan!2024",
@@ -77,7 +77,7 @@ namespace ScanWin.Tests
             }
         }
 
-        [Fact] // J2
+        [Fact]
         public void PerformInventory_StopsAScanThatOutlastsScanTimeout()
         {
             // a file package whose tool runs for 3 seconds, past a ScanTimeout of 1
@@ -104,7 +104,7 @@ namespace ScanWin.Tests
             Assert.Empty(comp.RunningProcesses);
         }
 
-        [Fact] // J7
+        [Fact]
         public void Main_DiscoverOnlyKeepsTheDevicesUnscanned()
         {
             // a computer that could be scanned

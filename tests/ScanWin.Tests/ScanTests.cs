@@ -49,7 +49,7 @@ namespace ScanWin.Tests
             return comp;
         }
 
-        [Fact] // J2
+        [Fact]
         public void Scan_ReadsHardwareAndSoftwareOfIncludedPublishers()
         {
             var comp = Scan("ws01");
@@ -67,7 +67,7 @@ namespace ScanWin.Tests
             Assert.NotNull(comp.LastSuccessfulScan);
         }
 
-        [Fact] // J28
+        [Fact]
         public void Scan_SkipsAComputerScannedWithinScanFrequencyUnlessScanAll()
         {
             Program.ReadAppSettings(Options.Instance);
@@ -78,7 +78,7 @@ namespace ScanWin.Tests
             Assert.NotEqual(scanned, Scan("ws01").LastSuccessfulScan);
         }
 
-        [Fact] // J8
+        [Fact]
         public void SqlScan_FindsWmiAndRegistryInstances()
         {
             var comp = Scan("srv01", "-sql");
@@ -86,7 +86,7 @@ namespace ScanWin.Tests
                 comp.SqlInstances.Select(s => s.InstanceName + " " + s.Edition));
         }
 
-        [Fact] // J9
+        [Fact]
         public void RegistryScan_KeepsThePackagesValues()
         {
             var comp = Scan("ws01", "-registryscan " + StandInComputers.Data + "registry.xml");
@@ -94,13 +94,13 @@ namespace ScanWin.Tests
                 comp.RegistryKeys.Where(k => k.Package == "Common Licensing").Select(k => k.Value));
         }
 
-        [Fact] // J10
+        [Fact]
         public void EnvironmentScan_KeepsPublishersVariables()
         {
             Assert.Equal("ADSKFLEX_LICENSE_FILE", Assert.Single(Scan("ws01", "-environment").EnvironmentVariables).Name);
         }
 
-        [Fact] // J11
+        [Fact]
         public void SoftwareLogScan_ReadsMsiEventsInTheirLanguage()
         {
             var logs = Scan("ws01", "-softwarelog").SoftwareLogs.Select(l => $"{l.Action}|{l.Publisher}|{l.Product}|{l.Version}");
@@ -108,7 +108,7 @@ namespace ScanWin.Tests
             Assert.Contains("Uninstall||Autodesk DWG TrueView 2023|24.2.0", logs);
         }
 
-        [Fact] // J12
+        [Fact]
         public void FilePackageScan_CopiesRunsFindsDecodesAndCleansUp()
         {
             var comp = Scan("ws01", "-processes -filepackage " + StandInComputers.Data + "files.xml");
@@ -118,21 +118,21 @@ namespace ScanWin.Tests
             Assert.False(File.Exists(@"\\ws01\C$\Windows\Temp\ScanWinAdsk.cmd"));
         }
 
-        [Fact] // J13
+        [Fact]
         public void SerialNumberScan_ReadsRegistryPackagesAndDecodedFiles()
         {
             var comp = Scan("ws01", "-serials -registrypackage " + StandInComputers.Data + "registry.xml -filepackage " + StandInComputers.Data + "files.xml");
             Assert.Equal(new[] { "400-12345678", "400-87654321" }, comp.SerialNumbers.Select(s => s.Serial).OrderBy(s => s));
         }
 
-        [Fact] // J14
+        [Fact]
         public void AntivirusScan_DecodesProductState()
         {
             Assert.Equal(new[] { "Windows Defender True True", "Contoso AV False False" },
                 Scan("ws01", "-antivirus").AntiVirusProducts.Select(a => $"{a.Name} {a.Enabled} {a.UpToDate}"));
         }
 
-        [Fact] // J15
+        [Fact]
         public void RunningProcessScan_LeavesOutWindowsProcesses()
         {
             var processes = Scan("ws01", "-processes").RunningProcesses;
@@ -140,7 +140,7 @@ namespace ScanWin.Tests
             Assert.DoesNotContain(processes, p => p.Name == "svchost.exe");
         }
 
-        [Fact] // J15
+        [Fact]
         public void FailedScanStep_LeavesTheComputerWithoutASuccessfulScan()
         {
             // a process that the computer lists without its creation date
@@ -154,7 +154,7 @@ namespace ScanWin.Tests
             Assert.Null(comp.LastSuccessfulScan);
         }
 
-        [Fact] // J16
+        [Fact]
         public void FlexLmScan_ReadsTheLicenceFileOfLmgrd()
         {
             var server = Assert.Single(Scan("srv01", "-processes -flexlm").FlexLmLicenseServers);
@@ -162,7 +162,7 @@ namespace ScanWin.Tests
             Assert.Contains(server.LicenseFileServerEntries, e => e.ValueType == LicenseValueType.LicenseServer && e.Value == "27000@SRV01");
         }
 
-        [Fact] // J17
+        [Fact]
         public void SoftwareLastUsedScan_ReadsPrefetchFiles()
         {
             var usage = Assert.Single(Scan("ws01", "-lastused").SoftwareLastUsed);
@@ -170,7 +170,7 @@ namespace ScanWin.Tests
             Assert.Equal("Autodesk, Inc.", usage.Publisher);
         }
 
-        [Fact] // J18
+        [Fact]
         public void NetworkAdapterScan_JoinsAdapterAndConfiguration()
         {
             var adapter = Assert.Single(Scan("ws01", "-networkadapters").Hardware.NetworkAdapters);
@@ -178,7 +178,7 @@ namespace ScanWin.Tests
             Assert.True(adapter.IsPhysical);
         }
 
-        [Fact] // J19
+        [Fact]
         public void DiskScan_MarksTheBootDisk()
         {
             var disk = Assert.Single(Scan("ws01", "-disks").Hardware.Disks);
@@ -186,7 +186,7 @@ namespace ScanWin.Tests
             Assert.Equal(511101108224UL, disk.Size);
         }
 
-        [Fact] // J20
+        [Fact]
         public void SiemensScan_CollectsSiemensFilesBesideTheFoundOnes()
         {
             var files = Scan("srv01", "-siemens -filepackage " + StandInComputers.Data + "files.xml").Files;
