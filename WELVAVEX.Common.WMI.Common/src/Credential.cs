@@ -127,11 +127,11 @@ namespace WELVAVEX.Common.WMI.Common
 
             if (UserName.Contains("@"))
             {
-                var split = UserName.Split(new[] { '@' });
-                if (split.Length == 2)
+                var userAndDomain = UserName.Split(new[] { '@' });
+                if (userAndDomain.Length == 2)
                 {
-                    UserName = split[0];
-                    Domain = split[1];
+                    UserName = userAndDomain[0];
+                    Domain = userAndDomain[1];
                     return;
                 }
             }
@@ -141,14 +141,14 @@ namespace WELVAVEX.Common.WMI.Common
                 return;
             }
 
-            var split2 = UserName.Split(new[] { '\\' });
-            if (split2.Length != 2)
+            var domainAndUser = UserName.Split(new[] { '\\' });
+            if (domainAndUser.Length != 2)
             {
                 return;
             }
 
-            UserName = split2[1];
-            Domain = split2[0];
+            UserName = domainAndUser[1];
+            Domain = domainAndUser[0];
         }
         private void SetSecurePassword()
         {

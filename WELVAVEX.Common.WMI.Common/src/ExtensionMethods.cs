@@ -78,17 +78,17 @@ namespace WELVAVEX.Common.WMI.Common
                     "yyyyMMddHHmmss",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
-                    out var widowsDateTime))
+                    out var dateTime))
             {
-                return widowsDateTime;
+                return dateTime;
             }
 
             // check whether it is a standard date/time string
             DateTime.TryParse(split[0],
                 CultureInfo.CurrentCulture,
                 DateTimeStyles.None,
-                out widowsDateTime);
-            return widowsDateTime;
+                out dateTime);
+            return dateTime;
         }
         public static string GetIfExists(this Dictionary<string, string> properties, string propertyName)
         {
@@ -290,12 +290,12 @@ namespace WELVAVEX.Common.WMI.Common
                             // check for internationalised sub keys for every locale
                             foreach (var locale in Locales)
                             {
-                                var localSubKey = subkeyName.Replace("{locale}", locale);
+                                var localeSubKey = subkeyName.Replace("{locale}", locale);
 
                                 results.Add(publisher.Name,
                                     package.Name,
                                     regHive.Value,
-                                    localSubKey,
+                                    localeSubKey,
                                     subkey.Mandatory,
                                     properties);
                             }
@@ -343,8 +343,7 @@ namespace WELVAVEX.Common.WMI.Common
 
             var driveLetter = localPath[0];
             var subFolder = localPath.Substring(2, localPath.Length - 2);
-            var uncPath = $"\\\\{computer}\\{driveLetter}${subFolder}";
-            return uncPath;
+            return $"\\\\{computer}\\{driveLetter}${subFolder}";
         }
         #endregion
         #region Path

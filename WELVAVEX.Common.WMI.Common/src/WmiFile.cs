@@ -132,9 +132,9 @@ namespace WELVAVEX.Common.WMI.Common
                 return false;
             }
 
-            foreach (var mf in mandatoryFiles)
+            foreach (var mandatoryFile in mandatoryFiles)
             {
-                if (!Files.Exists(x => x.Id == mf.Id))
+                if (!Files.Exists(x => x.Id == mandatoryFile.Id))
                 {
                     return false;
                 }
@@ -153,9 +153,9 @@ namespace WELVAVEX.Common.WMI.Common
                 return result;
             }
 
-            foreach (var mf in mandatoryFiles)
+            foreach (var mandatoryFile in mandatoryFiles)
             {
-                var found =  Files.Where(x => x.Id == mf.Id);
+                var found =  Files.Where(x => x.Id == mandatoryFile.Id);
                 result.AddRange(found);
             }
 
@@ -172,11 +172,11 @@ namespace WELVAVEX.Common.WMI.Common
                 return result;
             }
 
-            foreach (var mf in mandatoryFiles)
+            foreach (var mandatoryFile in mandatoryFiles)
             {
-                if (!Files.Exists(x => x.Id == mf.Id))
+                if (!Files.Exists(x => x.Id == mandatoryFile.Id))
                 {
-                    result.Add(mf);
+                    result.Add(mandatoryFile);
                 }
             }
 

@@ -113,7 +113,7 @@ namespace WELVAVEX.Common.WMI
         /// Microsoft.Management.Infrastructure (MI) when it can be loaded here, else System.Management (Instrumentation).
         /// This class talks to computers through System.Management whichever library is detected.
         /// </summary>
-        public static WmiLibrary DetectWmiLibaryCapability()
+        public static WmiLibrary DetectWmiLibraryCapability()
         {
             try
             {

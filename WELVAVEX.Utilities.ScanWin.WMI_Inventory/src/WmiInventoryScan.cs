@@ -51,7 +51,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             if (_options.AppSetting_ForceWmiInstrumentation)
                 _wmiLibraryType = WmiLibrary.WmiInstrumentation;
             else
-                _wmiLibraryType = WMI.DetectWmiLibaryCapability();
+                _wmiLibraryType = WMI.DetectWmiLibraryCapability();
 
             _logger.LogMessage(LogTo.Both, MessageLevel.Debug, nameof(WmiInventoryScan), "WMI Library Type is " + _wmiLibraryType);            
         }
