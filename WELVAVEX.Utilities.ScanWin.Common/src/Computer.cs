@@ -6,7 +6,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common
 {
     public class Computer
     {
-        private const int LAST_SUCCESSUFULL_DAYS = 30;
+        private const int LAST_SUCCESSFUL_DAYS = 30;
         public string Name => NameFromWMI ?? DiscoveryName;
         public string DiscoveryDisplayName => GetDiscoveryDisplayName();
         public string DiscoveryName { get; set; }
@@ -41,7 +41,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common
             get
             {
                 if (!LastSuccessfulScan.HasValue) return false;
-                return (DateTime.Now - LastSuccessfulScan.Value).TotalDays <= LAST_SUCCESSUFULL_DAYS;
+                return (DateTime.Now - LastSuccessfulScan.Value).TotalDays <= LAST_SUCCESSFUL_DAYS;
             }
         }
         public bool HasSerialNumbers => SerialNumbers.Any();

@@ -77,7 +77,7 @@ namespace WELVAVEX.Utilities.ScanWin.DeviceDiscovery
                 DiscoverFromIpRange();
             }
 
-            var discoveredCount = _discoveredDevices.GetDiscoverdDeviceCount();
+            var discoveredCount = _discoveredDevices.GetDiscoveredDeviceCount();
             if (!string.IsNullOrEmpty(_options.ExclusionsFile))
             {
                 AddExclusions();

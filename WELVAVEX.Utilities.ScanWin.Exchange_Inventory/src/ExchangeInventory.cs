@@ -47,24 +47,24 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
                     dn = dn.GetDomainFromDn(); // converting domain DN>URL
 
                 // create the object to request the current domain. Can use 'domain.com' or 'dc=domain,dc=com'
-                using var entry = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", dn));
+                using var rootDseEntry = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", dn));
                 if (!string.IsNullOrEmpty(_options.UserName))
                 {
-                    entry.Username = _options.UserName;
-                    entry.Password = _options.Password;
+                    rootDseEntry.Username = _options.UserName;
+                    rootDseEntry.Password = _options.Password;
                 }
 
                 // create the LDAP call to find servers in the configuration naming context.
-                using var entry2 = new DirectoryEntry(string.Format("LDAP://{0}/{1}", dn,
-                    entry.Properties["configurationNamingContext"].Value.ToString()));
+                using var configurationEntry = new DirectoryEntry(string.Format("LDAP://{0}/{1}", dn,
+                    rootDseEntry.Properties["configurationNamingContext"].Value.ToString()));
                 if (!string.IsNullOrEmpty(_options.UserName))
                 {
-                    entry2.Username = _options.UserName;
-                    entry2.Password = _options.Password;
+                    configurationEntry.Username = _options.UserName;
+                    configurationEntry.Password = _options.Password;
                 }
 
                 // add the search filter for Exchange servers
-                using var searcher = new DirectorySearcher(entry2,
+                using var searcher = new DirectorySearcher(configurationEntry,
                     "(&(objectClass=msExchExchangeServer))");
 
                 // Get all the computer objects.
@@ -86,32 +86,32 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
         private void GetProperties(SearchResultCollection src)
         {
             // loop through each result to get property information
-            foreach (SearchResult entry in src)
+            foreach (SearchResult result in src)
             {
                 var lDict = new Dictionary<string, string>();
-                foreach (PropertyValueCollection o in entry.GetDirectoryEntry().Properties)
+                foreach (PropertyValueCollection property in result.GetDirectoryEntry().Properties)
                 {
                     // flatten values if a list is found
-                    if (o.Value.GetType().IsArrayOf<object>())
+                    if (property.Value.GetType().IsArrayOf<object>())
                     {
                         var lStrBuilder = new StringBuilder();
                         var iCount = 0;
-                        foreach (var o2 in o.Value as object[])
+                        foreach (var value in property.Value as object[])
                         {
-                            if (o2 != null && !string.IsNullOrEmpty(o2.ToString()))
+                            if (value != null && !string.IsNullOrEmpty(value.ToString()))
                             {
                                 if (iCount > 0)
                                     lStrBuilder.Append(";");
 
-                                lStrBuilder.Append(o2);
+                                lStrBuilder.Append(value);
                             }
                             iCount++;
                         }
-                        lDict.Add(o.PropertyName, lStrBuilder.ToString());
+                        lDict.Add(property.PropertyName, lStrBuilder.ToString());
                     }
                     else
                     {
-                        lDict.Add(o.PropertyName, o.Value.ToString());
+                        lDict.Add(property.PropertyName, property.Value.ToString());
                     }
                 }
                 _ExchangeProperties.Add(lDict);
@@ -126,48 +126,48 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
                 return;
             }
 
-            foreach (SearchResult _de in src)
+            foreach (SearchResult result in src)
             {
-                if (_de == null) continue;
+                if (result == null) continue;
 
-                var _E = new ExchangeServer();
+                var server = new ExchangeServer();
 
-                using var _DE = _de.GetDirectoryEntry();
+                using var directoryEntry = result.GetDirectoryEntry();
 
-                if (_DE == null || _DE.Properties == null || _DE.Properties.Count == 0)
+                if (directoryEntry == null || directoryEntry.Properties == null || directoryEntry.Properties.Count == 0)
                 {
-                    _logger.LogMessage(LogTo.Console, MessageLevel.Warning, "WMI_Inventory", $"Failed to retreive AD directory entry for: {_de.Path}");
+                    _logger.LogMessage(LogTo.Console, MessageLevel.Warning, "WMI_Inventory", $"Failed to retreive AD directory entry for: {result.Path}");
                     continue;
                 }
 
-                foreach (PropertyValueCollection _ in _DE.Properties)
+                foreach (PropertyValueCollection property in directoryEntry.Properties)
                 {
-                    if (_ == null || _.PropertyName == null) continue;
-                    switch (_.PropertyName)
+                    if (property == null || property.PropertyName == null) continue;
+                    switch (property.PropertyName)
                     {
                         case "cn":
-                            _E.Name = _.Value?.ToString();
+                            server.Name = property.Value?.ToString();
                             break;
                         case "serialNumber":
                             // ref: http://msexchangeteam.com/archive/2014/08/27/455557.aspx
-                            _E.Version = _.Value?.ToString();
+                            server.Version = property.Value?.ToString();
                             break;
                         case "type":
-                            _E.EditionCode = _.Value?.ToString();
+                            server.EditionCode = property.Value?.ToString();
                             break;
                         case "msExchCurrentServerRoles":
-                            if (_.Value != null)
-                                _E.RolesCode = (int)_.Value;
+                            if (property.Value != null)
+                                server.RolesCode = (int)property.Value;
                             break;
                     }
                 }
 
-                _logger.LogMessage(LogTo.Console, MessageLevel.Verbose, "WMI_Inventory", $"Found Exchange Server on {_E.Name}");
+                _logger.LogMessage(LogTo.Console, MessageLevel.Verbose, "WMI_Inventory", $"Found Exchange Server on {server.Name}");
 
-                if (string.IsNullOrEmpty(_E.Name))
-                    _E.Name = $"Unknown";
+                if (string.IsNullOrEmpty(server.Name))
+                    server.Name = $"Unknown";
 
-                _ExchangeServers.Add(_E);
+                _ExchangeServers.Add(server);
             }
         }
     }

@@ -77,9 +77,9 @@ namespace WELVAVEX.Utilities.ScanWin.Exchange_Inventory
             cipherTextBytes[0] = (byte)(cipherTextBytes[0] ^ KEY);
             var lEditionArray = Encoding.Unicode.GetString(cipherTextBytes).Split(';');
 
-            var lResult = ParseHexNumber(lEditionArray[0]);
+            var editionNumber = ParseHexNumber(lEditionArray[0]);
 
-            switch (lResult)
+            switch (editionNumber)
             {
                 case -1:
                     return "None";

@@ -198,7 +198,7 @@ namespace ScanWin.Tests
                 Assert.Equal(DiscoverySourceType.ActiveDirectory, device.DiscoverySource);
                 Assert.Equal("CAD", device.Description);
                 Assert.True(device.ExcludeDevice);
-                Assert.Equal(1, devices.GetDiscoverdDeviceCount(DiscoverySourceType.ActiveDirectory));
+                Assert.Equal(1, devices.GetDiscoveredDeviceCount(DiscoverySourceType.ActiveDirectory));
             }
             finally
             {

@@ -7,7 +7,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
 {
     public class Computer
     {
-        private const int LAST_SUCCESSUFULL_DAYS = 30;
+        private const int LAST_SUCCESSFUL_DAYS = 30;
 
         public string Name { get { return NameFromWMI ?? DiscoveryName.HostFromFqdn(); } }
 
@@ -89,7 +89,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             get
             {
                 if (LastSuccessfulScan != null)
-                    return (DateTime.UtcNow - (DateTime)LastSuccessfulScan).TotalDays <= LAST_SUCCESSUFULL_DAYS;
+                    return (DateTime.UtcNow - (DateTime)LastSuccessfulScan).TotalDays <= LAST_SUCCESSFUL_DAYS;
 
                 return false;
             }

@@ -86,7 +86,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             return this.DiscoveredDevices.FirstOrDefault(device => device.AreEqual(discoveredDevice));
         }
 
-        public int GetDiscoverdDeviceCount(DiscoverySourceType discoverySource = DiscoverySourceType.Unknown)
+        public int GetDiscoveredDeviceCount(DiscoverySourceType discoverySource = DiscoverySourceType.Unknown)
         {
             if (discoverySource == DiscoverySourceType.Unknown)
                 return this.DiscoveredDevices.Count;

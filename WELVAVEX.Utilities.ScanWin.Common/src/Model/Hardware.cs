@@ -49,10 +49,10 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             Disks = new List<Disk>();
         }
         public string IsVirtualString =>
-            IsVirtual == null ? (string)null :
+            IsVirtual == null ? null :
             IsVirtual == true ? "Virtual" : "Physical";
         public string MultiThreadingString =>
-            MultiThreading == null ? (string)null :
+            MultiThreading == null ? null :
             MultiThreading == true ? "true" : "false";
     }
 }
