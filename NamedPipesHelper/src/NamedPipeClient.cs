@@ -45,7 +45,7 @@ namespace NamedPipesHelper
         #region Private Methods...
         private ResponseItem SendMessageToServer(MessageItem messageItem)
         {
-            var msgItem = NamedPipesHelper.MessageHelper.EncodeMessage(messageItem);
+            var encodedMessage = NamedPipesHelper.MessageHelper.EncodeMessage(messageItem);
 
             if (!pipeClient.IsConnected)
             {
@@ -63,7 +63,7 @@ namespace NamedPipesHelper
                 }
             }
 
-            streamWriter.WriteLine(msgItem);
+            streamWriter.WriteLine(encodedMessage);
             streamWriter.Flush();
             pipeClient.WaitForPipeDrain();
 

@@ -92,8 +92,8 @@ namespace NamedPipesHelper
         #region Private Methods...
         private void RespondToClient(StreamWriter sw, ResponseItem response)
         {
-            string item = NamedPipesHelper.MessageHelper.EncodeResponse(response);
-            sw.WriteLine(item);
+            string encodedResponse = NamedPipesHelper.MessageHelper.EncodeResponse(response);
+            sw.WriteLine(encodedResponse);
             sw.Flush();
             pipeServer.WaitForPipeDrain();
         }

@@ -120,7 +120,7 @@ namespace WELVAVEX.Common.Prefetch
             {
                 this.input = input;
                 Position = position;
-                NextBits = (uint)(Read16() << 16) | Read16();
+                NextBits = Read16() << 16 | Read16();
                 extraBitCount = 16;
             }
 
