@@ -39,23 +39,23 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
         private void PerformDataStoreMaintenance()
         {
-            int i = 0;
+            int removedCount = 0;
 
             if (_options.Maintenance_RemoveOldComputers > 0)
             {
                 _logger.LogMessage(LogTo.FileOnly, MessageLevel.Info, "Inventory", $"Performing DataStore maintenance - removing computers not scanned in {_options.Maintenance_RemoveOldComputers} days.");
-                i += _datastore.RemoveOldComputers(_options.Maintenance_RemoveOldComputers);
+                removedCount += _datastore.RemoveOldComputers(_options.Maintenance_RemoveOldComputers);
             }
 
             if (_options.Maintenance_RemoveUnscannedComputers)
             {
                 _logger.LogMessage(LogTo.FileOnly, MessageLevel.Info, "Inventory", $"Performing DataStore maintenance - removing computers that have never been successfully scanned.");
-                i += _datastore.RemoveNonScannedComputers();
+                removedCount += _datastore.RemoveNonScannedComputers();
             }
 
-            if (i > 0)
+            if (removedCount > 0)
             {
-                _logger.LogMessage(LogTo.FileOnly, MessageLevel.Info, "Inventory", $"Removed {i} computers from DataStore.");
+                _logger.LogMessage(LogTo.FileOnly, MessageLevel.Info, "Inventory", $"Removed {removedCount} computers from DataStore.");
             }
             else
             {
@@ -192,19 +192,19 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     IExchangeInventory exin = new ExchangeInventory();
                     exin.InventoryExchangeServers();
-                    foreach (var ExchangeServer in exin.ExchangeServers)
+                    foreach (var exchangeServer in exin.ExchangeServers)
                     {
-                        var comp = _datastore.GetComputer(null, ExchangeServer.Name, null) ?? new Computer();
+                        var comp = _datastore.GetComputer(null, exchangeServer.Name, null) ?? new Computer();
                         if (string.IsNullOrEmpty(comp.DiscoveryName))
                         {
-                            comp.DiscoveryName = ExchangeServer.Name;
+                            comp.DiscoveryName = exchangeServer.Name;
                         }
-                        comp.NameFromWMI = ExchangeServer.Name;
+                        comp.NameFromWMI = exchangeServer.Name;
                         comp.DiscoverySource = DiscoverySourceType.Exchange;
                         comp.ExchangeInstance.Product = "Exchange Server"; // Fix Issue with empty field
-                        comp.ExchangeInstance.Version = ExchangeServer.Version;
-                        comp.ExchangeInstance.Edition = ExchangeServer.GetEdition();
-                        comp.ExchangeInstance.Roles = ExchangeServer.GetRoles();
+                        comp.ExchangeInstance.Version = exchangeServer.Version;
+                        comp.ExchangeInstance.Edition = exchangeServer.GetEdition();
+                        comp.ExchangeInstance.Roles = exchangeServer.GetRoles();
                         comp.ExchangeInstance.ScanDate = DateTime.UtcNow;
                         _datastore.AddComputer(comp);
                     }
@@ -252,8 +252,8 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 if (_options.ExportReports && !skipGeneralProcessing && !cancellationTokenSource.IsCancellationRequested)
                 {
                     _logger.LogMessage(LogTo.FileOnly, MessageLevel.Info, "WMI_Inventory", "Saving Reports");
-                    IReports rep = new Reports();
-                    rep.SaveReports(baseFileName);
+                    IReports reports = new Reports();
+                    reports.SaveReports(baseFileName);
                 }
 
                 if (_options.ExportCollectedFiles && !skipGeneralProcessing && !cancellationTokenSource.IsCancellationRequested)
@@ -261,9 +261,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     // Save files obtained from File Scan
                     var exportFolder = Path.Combine(Path.GetDirectoryName(baseFileName),
                         "CollectedFiles"); // Base directory of saved reports and file name of current report
-                    IReports rep2 = new Reports();
+                    IReports reports = new Reports();
                     _logger.LogMessage(LogTo.FileOnly, MessageLevel.Info, "WMI_Inventory", "Saving Collected Files");
-                    rep2.SaveCollectedFiles(exportFolder);
+                    reports.SaveCollectedFiles(exportFolder);
                 }
 
                 if (_options.ZipExport && !string.IsNullOrEmpty(userTempFolder))
@@ -466,10 +466,10 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 }
                 catch (Exception ex)
                 {
-                    var ae = ex.GetBaseException();
-                    _logger.LogMessage(LogTo.FileOnly, MessageLevel.Error, "WMI_Inventory", $"Error processing {computerName}: {ae.Message}");
-                    if (ae is OutOfMemoryException || ae is OperationCanceledException)
-                        throw ae;
+                    var baseException = ex.GetBaseException();
+                    _logger.LogMessage(LogTo.FileOnly, MessageLevel.Error, "WMI_Inventory", $"Error processing {computerName}: {baseException.Message}");
+                    if (baseException is OutOfMemoryException || baseException is OperationCanceledException)
+                        throw baseException;
                 }
             }
         }

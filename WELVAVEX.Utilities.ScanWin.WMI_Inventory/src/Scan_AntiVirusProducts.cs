@@ -10,7 +10,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
     {
         private const string WmiNamespace = @"root\SecurityCenter2";
         private const string WmiClass = @"AntivirusProduct";
-        private const string WmiProperties = @"select displayName, productState, instanceGuid from AntivirusProduct";
+        private const string WmiQuery = @"select displayName, productState, instanceGuid from AntivirusProduct";
         
         public static void DoScan(Computer comp, WMI wmi)
         {
@@ -19,7 +19,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             //this namespace and class exist ONLY on Windows 7, Windows 8/8.1 and Windows 10
             if (!NamespaceAndClassExist(wmi)) return;
             
-            var wmiObjects = wmi.GetWmiProperties(WmiNamespace, WmiProperties);
+            var wmiObjects = wmi.GetWmiProperties(WmiNamespace, WmiQuery);
             if (wmiObjects == null || !wmiObjects.Properties.Any()) { return; }
 
             foreach (var prop in wmiObjects.Properties)

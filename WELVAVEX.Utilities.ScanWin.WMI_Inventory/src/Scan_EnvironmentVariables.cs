@@ -9,12 +9,12 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 {
     public static class Scan_EnvironmentVariables
     {
-        private const string WmiProperties = @"select Name, SystemVariable, Caption, UserName, VariableValue from Win32_Environment where Name != 'Path' and Name != 'PSModulePath' and Name != 'USERNAME' and Name != 'ComSpec' and Name != 'PATHEXT' and Name != 'windir' and Name != 'os' and Name != 'NUMBER_OF_PROCESSORS' and Name != 'TEMP' and Name != 'TMP' and not Name like 'PROCESSOR[_]%'";
+        private const string WmiQuery = @"select Name, SystemVariable, Caption, UserName, VariableValue from Win32_Environment where Name != 'Path' and Name != 'PSModulePath' and Name != 'USERNAME' and Name != 'ComSpec' and Name != 'PATHEXT' and Name != 'windir' and Name != 'os' and Name != 'NUMBER_OF_PROCESSORS' and Name != 'TEMP' and Name != 'TMP' and not Name like 'PROCESSOR[_]%'";
 
         public static void DoScan(Computer comp, WMI wmi)
         {
             comp.EnvironmentVariables.Clear();
-            var wmiObjects = wmi.GetWmiProperties(WmiProperties);
+            var wmiObjects = wmi.GetWmiProperties(WmiQuery);
 
             if (wmiObjects == null || !wmiObjects.Properties.Any()) { return; }
 

@@ -186,27 +186,27 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             if (flexFiles == null || !flexFiles.Files.Any())
                 return;
 
-            foreach (WmiFile fff in flexFiles.Files)
+            foreach (WmiFile flexFile in flexFiles.Files)
             {
-                string fullPath = fff.FullPath();
+                string fullPath = flexFile.FullPath();
                 FileInformation fileInfo = comp.Files.Find(x => x.GetFullPath().Equals(fullPath, StringComparison.InvariantCultureIgnoreCase));
                 if (fileInfo == null || !fileInfo.HasFileContents || !fileInfo.DecodedContents.Any())
                 {
-                    fff.DecodedContents.Add(new DecodedContents
+                    flexFile.DecodedContents.Add(new DecodedContents
                     {
-                        DecodedContentType = fff.DecodedContents.FirstOrDefault()?.DecodedContentType,
+                        DecodedContentType = flexFile.DecodedContents.FirstOrDefault()?.DecodedContentType,
                         Product = fullPath,
                         Description = "FileName",
-                        Type = fff.DecodedContents.FirstOrDefault()?.Type
+                        Type = flexFile.DecodedContents.FirstOrDefault()?.Type
                     });
 
                     //Now check for licence file server entries
                     //Autodesk
                     var autodeskVendorDaemons = StringConsts.AUTODESK_VENDOR_DAEMONS;
-                    var flexVendor = fff.DecodedContents.FirstOrDefault(w => w.Description.Equals("VendorDaemon", StringComparison.InvariantCultureIgnoreCase));
+                    var flexVendor = flexFile.DecodedContents.FirstOrDefault(w => w.Description.Equals("VendorDaemon", StringComparison.InvariantCultureIgnoreCase));
                     if (flexVendor != null && autodeskVendorDaemons.Any(w => flexVendor.Product.StartsWith(w, StringComparison.InvariantCultureIgnoreCase)))
                     {
-                        foreach (var flexLic in fff.DecodedContents.Where(w => w.DecodedContentType.Equals("FlexLMLicense")))
+                        foreach (var flexLic in flexFile.DecodedContents.Where(w => w.DecodedContentType.Equals("FlexLMLicense")))
                         {
                             switch (flexLic.Description)
                             {
@@ -299,7 +299,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                                     break;
                             }
                         }
-                        comp.AddOrReplaceFile(fff.AsFileInformation());
+                        comp.AddOrReplaceFile(flexFile.AsFileInformation());
                     }
                 }
             }

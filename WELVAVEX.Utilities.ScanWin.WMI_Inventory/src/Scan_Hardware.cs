@@ -124,10 +124,10 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     @"Select IPAddress from Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'True'");
             if (Hardware_IP.Properties.Any())
             {
-                var ipTokens = new StringBuilder();
+                var ipAddresses = new StringBuilder();
                 foreach (var p in Hardware_IP.Properties)
-                    ipTokens.Append(ipTokens.Length > 0 ? ";" : string.Empty).Append(p.GetStringValue("IPAddress"));
-                hardware.IpAddress = ipTokens.ToString();
+                    ipAddresses.Append(ipAddresses.Length > 0 ? ";" : string.Empty).Append(p.GetStringValue("IPAddress"));
+                hardware.IpAddress = ipAddresses.ToString();
             }
 
             // Battery
@@ -150,17 +150,17 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             else if (!string.IsNullOrEmpty(hardware.OperatingSystem))
                 hardware.Class = "Desktop";
 
-            var vres = DeviceHelper.IsVirtual(hardware.Make, hardware.Model, hardware.SerialNumber);
-            hardware.IsVirtual = vres.IsVirtual;
-            hardware.VirtualisationType = vres.VirtualisationType;
+            var virtualResult = DeviceHelper.IsVirtual(hardware.Make, hardware.Model, hardware.SerialNumber);
+            hardware.IsVirtual = virtualResult.IsVirtual;
+            hardware.VirtualisationType = virtualResult.VirtualisationType;
 
             // HyperV
             if (wmi.WmiClassExists("Win32_ServerFeature"))
                 try
                 {
                     comp.VirtualMachines.Clear();
-                    var ret = wmi.GetWmiProperties(@"Select Name, ID, ParentID from Win32_ServerFeature WHERE ID = 20");
-                    if (ret.Properties.Any())
+                    var hyperVFeature = wmi.GetWmiProperties(@"Select Name, ID, ParentID from Win32_ServerFeature WHERE ID = 20");
+                    if (hyperVFeature.Properties.Any())
                     {
                         hardware.HyperVEnabled = true;
                         var vms =
@@ -299,13 +299,13 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             var tpmResult = wmi.GetWmiProperties(@"root/cimv2/Security/MicrosoftTpm", @"Select * from Win32_Tpm");
             if (tpmResult is {Properties.Count: > 0})
             {
-                var obj = tpmResult.Properties[0];
-                tpm.Manufacturer = obj.GetStringValue("ManufacturerIdTxt");
-                tpm.Version = obj.GetStringValue("ManufacturerVersion");
-                tpm.Spec = obj.GetStringValue("SpecVersion");
-                tpm.IsActivated = obj.GetStringValue("IsActivated_InitialValue")?.ParseBool();
-                tpm.IsEnabled = obj.GetStringValue("IsEnabled_InitialValue")?.ParseBool();
-                tpm.IsOwned = obj.GetStringValue("IsOwned_InitialValue")?.ParseBool();
+                var tpmProperties = tpmResult.Properties[0];
+                tpm.Manufacturer = tpmProperties.GetStringValue("ManufacturerIdTxt");
+                tpm.Version = tpmProperties.GetStringValue("ManufacturerVersion");
+                tpm.Spec = tpmProperties.GetStringValue("SpecVersion");
+                tpm.IsActivated = tpmProperties.GetStringValue("IsActivated_InitialValue")?.ParseBool();
+                tpm.IsEnabled = tpmProperties.GetStringValue("IsEnabled_InitialValue")?.ParseBool();
+                tpm.IsOwned = tpmProperties.GetStringValue("IsOwned_InitialValue")?.ParseBool();
                 tpm.IsPresent = true;
             }
             else
@@ -325,11 +325,11 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     @"select Manufacturer, Caption from Win32_PnPEntity where Service = 'TPM' and Status = 'OK'");
             if (devices is {Properties.Count: > 0})
             {
-                var obj = devices.Properties[0];
-                if (obj is {})
+                var device = devices.Properties[0];
+                if (device is {})
                 {
-                    tpm.Manufacturer = obj.GetStringValue("Manufacturer");
-                    tpm.Version = obj.GetStringValue("Caption");
+                    tpm.Manufacturer = device.GetStringValue("Manufacturer");
+                    tpm.Version = device.GetStringValue("Caption");
                     tpm.Spec = Regex.Replace(tpm.Version, @"[^0-9.]", "");
                     tpm.IsPresent = true;
                 }
@@ -351,27 +351,27 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             var adapters = new List<NetworkAdapter>();
 
             // Try Class method first
-            WmiProperties x;
-            var isWin8 = false;
+            WmiProperties adapterResults;
+            var isBeforeWindows7 = false;
             try
             {
-                x = wmi.GetWmiProperties(
+                adapterResults = wmi.GetWmiProperties(
                     @"select Index, Manufacturer, Name, MACAddress, PhysicalAdapter, NetEnabled from Win32_NetworkAdapter where Installed=1");
             }
             catch
             {
-                x = wmi.GetWmiProperties(
+                adapterResults = wmi.GetWmiProperties(
                     @"select Index, Manufacturer, Name, MACAddress, AdapterType, NetConnectionStatus from Win32_NetworkAdapter where Installed=1");
-                isWin8 = true;
+                isBeforeWindows7 = true;
             }
 
             var netConfigResult = wmi.GetWmiProperties(
                 @"select Index, IPAddress, IPSubnet, DefaultIPGateway, DNSServerSearchOrder, DHCPServer from Win32_NetworkAdapterConfiguration where IPEnabled=True");
 
-            if (x == null || !x.Properties.Any())
+            if (adapterResults == null || !adapterResults.Properties.Any())
                 return adapters;
 
-            foreach (var p in x.Properties)
+            foreach (var p in adapterResults.Properties)
             {
                 var adapter = new NetworkAdapter
                 {
@@ -381,7 +381,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     MAC = p.GetStringValue("MACAddress")
                 };
 
-                if (!isWin8)
+                if (!isBeforeWindows7)
                 {
                     // Physical/Virtual adapter false/true is only available from 0x06010000
                     var enable = p.GetStringValue("NetEnabled");
@@ -460,14 +460,14 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
         {
             var disks = new List<Disk>();
 
-            var x = wmi.GetWmiProperties(
+            var logicalDisks = wmi.GetWmiProperties(
                 @"select DeviceID, VolumeSerialNumber, Size, FreeSpace from Win32_LogicalDisk where DriveType=3");
-            var b = wmi.GetWmiProperties(@"Select DriveLetter FROM Win32_Volume where BootVolume=True");
-            var boot = b?.Properties?.FirstOrDefault()?.Values?.FirstOrDefault();
-            if (x == null || !x.Properties.Any())
+            var bootVolumes = wmi.GetWmiProperties(@"Select DriveLetter FROM Win32_Volume where BootVolume=True");
+            var bootDrive = bootVolumes?.Properties?.FirstOrDefault()?.Values?.FirstOrDefault();
+            if (logicalDisks == null || !logicalDisks.Properties.Any())
                 return disks;
 
-            foreach (var p in x.Properties)
+            foreach (var p in logicalDisks.Properties)
                 if (p.Exists("Size") && p.Exists("FreeSpace"))
                 {
                     var disk = new Disk
@@ -477,7 +477,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                         Size = (ulong)p.GetLongValue("Size").Value,
                         Free = (ulong)p.GetLongValue("FreeSpace").Value
                     };
-                    disk.IsBoot = !string.IsNullOrEmpty(boot) && boot.Equals(disk.Device, StringComparison.InvariantCultureIgnoreCase);
+                    disk.IsBoot = !string.IsNullOrEmpty(bootDrive) && bootDrive.Equals(disk.Device, StringComparison.InvariantCultureIgnoreCase);
                     disks.Add(disk);
                 }
 
@@ -486,7 +486,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
         private static List<WindowsInstallItem> GetPreviousWindowsInstalls(WMI wmi)
         {
-            var windowsInstallTokens = new List<WindowsInstallItem>();
+            var windowsInstalls = new List<WindowsInstallItem>();
 
             try
             {
@@ -499,14 +499,14 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     new RegProperty("CurrentBuild"), new RegProperty("InstallDate"), new RegProperty("EditionId"),
                     new RegProperty("ProductName")
                 };
-                foreach (var k in baseKeys)
+                foreach (var baseKey in baseKeys)
                 {
-                    var result = wmi.GetRegistryValues(RegHive.HKLM, k, false, 0, props);
+                    var result = wmi.GetRegistryValues(RegHive.HKLM, baseKey, false, 0, props);
                     if (result != null && result.WmiRegResultItems.Any())
                     {
-                        var val = new WindowsInstallItem
+                        var windowsInstall = new WindowsInstallItem
                         {
-                            Name = k.Substring(k.LastIndexOf(@"\") + 1),
+                            Name = baseKey.Substring(baseKey.LastIndexOf(@"\") + 1),
                             Product = result.WmiRegResultItems.FirstOrDefault()?.GetRegKeyValue("ProductName")
                                 ?.ToString(),
                             Edition = result.WmiRegResultItems.FirstOrDefault()?.GetRegKeyValue("EditionId")
@@ -515,9 +515,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                                 ?.ToString()
                         };
                         var installDate = (uint)result.WmiRegResultItems.FirstOrDefault()?.GetRegKeyValue("InstallDate");
-                        var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                        val.InstallDate = dtDateTime.AddSeconds(installDate);
-                        windowsInstallTokens.Add(val);
+                        var unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        windowsInstall.InstallDate = unixEpoch.AddSeconds(installDate);
+                        windowsInstalls.Add(windowsInstall);
                     }
                 }
             }
@@ -528,7 +528,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     "Error collecting previous windows install dates: " + ex.Message);
             }
 
-            return windowsInstallTokens.OrderByDescending(x => x.InstallDate).ToList();
+            return windowsInstalls.OrderByDescending(x => x.InstallDate).ToList();
         }
 
         // https://wutils.com/wmi/root/cimv2/win32_processor/

@@ -110,7 +110,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
 
             foreach (var file in wmiFiles.Files.Select(x => x.AsFileInformation())
-                .Where(w => w.IsFlexLmLogFile()))
+                .Where(w => w.IsSiemensLogFile()))
             {
                 comp.AddOrReplaceFile(file);
             }
@@ -142,11 +142,11 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     continue;
                 }
 
-                var matches = regxOptionsFile.Match(logFileContents);
+                var match = regxOptionsFile.Match(logFileContents);
 
-                if (matches.Success)
+                if (match.Success)
                 {
-                    var optionsFile = matches.Groups["OptionsFile"]?.Value;
+                    var optionsFile = match.Groups["OptionsFile"]?.Value;
 
                     if (!string.IsNullOrEmpty(optionsFile)
                         && !optionsFile.Equals("None", StringComparison.InvariantCultureIgnoreCase))
@@ -175,8 +175,8 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
         private static void RemoveNonVendorCollectedFiles(Computer comp, ILogger logger)
         {
-            var filesToRemove = RemoveNonVendorLicenseFiles(comp);
-            filesToRemove.AddRange(RemoveNonVendorLogFiles(comp));
+            var filesToRemove = GetNonVendorLicenseFiles(comp);
+            filesToRemove.AddRange(GetNonVendorLogFiles(comp));
 
             foreach (var file in filesToRemove)
             {
@@ -186,19 +186,19 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
         }
 
-        private static List<FileInformation> RemoveNonVendorLicenseFiles(Computer comp)
+        private static List<FileInformation> GetNonVendorLicenseFiles(Computer comp)
         {
             return comp.Files.Where(w =>
                     w.Description.Equals("FlexLM License File", StringComparison.InvariantCultureIgnoreCase)
-                    && !w.IsFlexLmLicenseFile())
+                    && !w.IsSiemensLicenseFile())
                 .ToList();
         }
 
-        private static List<FileInformation> RemoveNonVendorLogFiles(Computer comp)
+        private static List<FileInformation> GetNonVendorLogFiles(Computer comp)
         {
             return comp.Files.Where(w =>
                     w.Description.Equals("FlexLM Log File", StringComparison.InvariantCultureIgnoreCase)
-                    && !w.IsFlexLmLogFile())
+                    && !w.IsSiemensLogFile())
                 .ToList();
         }
 
@@ -211,14 +211,14 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     && !w.FileName.StartsWith("clearlocks", StringComparison.InvariantCultureIgnoreCase)
                     && !w.FileName.StartsWith("teamexport", StringComparison.InvariantCultureIgnoreCase)
                     && !w.FileName.StartsWith("tcserver", StringComparison.InvariantCultureIgnoreCase)
-                    && !w.IsFlexLmLogFile())
+                    && !w.IsSiemensLogFile())
                 .ToList();
 
             filesToRemove.AddRange(comp.Files.Where(w =>
                 w.Description.Equals("Get Syslog Files", StringComparison.InvariantCultureIgnoreCase)
                 && w.FileName.Contains('_')
                 && w.FileName.EndsWith(".syslog", StringComparison.InvariantCultureIgnoreCase)
-                && !w.IsFlexLmLogFile()));
+                && !w.IsSiemensLogFile()));
 
             filesToRemove.AddRange(comp.Files.Where(w =>
                 w.Description.Equals("Get Syslog Files", StringComparison.InvariantCultureIgnoreCase)
@@ -227,7 +227,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     || w.FileName.StartsWith("teamexport", StringComparison.InvariantCultureIgnoreCase)
                     || w.FileName.StartsWith("tcserver", StringComparison.InvariantCultureIgnoreCase))
                 && w.FileName.EndsWith(".syslog", StringComparison.InvariantCultureIgnoreCase)
-                && !w.IsFlexLmLogFile()));
+                && !w.IsSiemensLogFile()));
 
             comp.Files.Where(x => filesToRemove.Contains(x))
                 .ToList()
@@ -236,7 +236,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
         private static readonly Regex CheckIfLogFileRegex = new Regex(CHECKIFLOGFILEREGEXPATTERN);
 
-        private static bool IsFlexLmLogFile(this FileInformation file)
+        private static bool IsSiemensLogFile(this FileInformation file)
         {
             if (file.FileContents == null)
             {
@@ -246,24 +246,24 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             return CheckIfLogFileRegex.IsMatch(file.FileContents.ToString());
         }
 
-        private static bool IsFlexLmLicenseFile(this FileInformation file)
+        private static bool IsSiemensLicenseFile(this FileInformation file)
         {
             if (file.FileContents == null)
             {
                 return false;
             }
 
-            var vendorDaemons = file.DecodedContents.Find(w =>
+            var vendorDaemon = file.DecodedContents.Find(w =>
                 w.Description.Equals("VendorDaemon", StringComparison.InvariantCultureIgnoreCase));
 
-            if (vendorDaemons == null)
+            if (vendorDaemon == null)
             {
                 return false;
             }
 
 
             return StringConsts.SIEMENS_VENDOR_DAEMONS.Any(w =>
-                vendorDaemons.Product.StartsWith(w, StringComparison.InvariantCultureIgnoreCase));
+                vendorDaemon.Product.StartsWith(w, StringComparison.InvariantCultureIgnoreCase));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
         {
             var startTime = DateTime.UtcNow;
 
-            var softwareInstallsLists = new[]
+            var uninstallKeyPaths = new[]
             {
                 @"Software\Microsoft\Windows\CurrentVersion\Uninstall\",
                 @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\"
@@ -28,7 +28,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
             var regHiveList = new[] { RegHive.HKLM, RegHive.HKU };
 
-            var softwareInstallslist = new List<SoftwareInstall>();
+            var softwareInstalls = new List<SoftwareInstall>();
             var result = new List<WmiRegResult>();
 
             RegProperty[] props = {
@@ -39,19 +39,19 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     new RegProperty("InstallLocation")
                 };
 
-            foreach (var softwareInstallsList in softwareInstallsLists)
+            foreach (var uninstallKeyPath in uninstallKeyPaths)
             {
                 foreach (var regHive in regHiveList)
                 {
                     try
                     {
-                        var ret = wmi.GetRegistryValues(regHive, softwareInstallsList, true, 1, props);
+                        var ret = wmi.GetRegistryValues(regHive, uninstallKeyPath, true, 1, props);
 
                         result.AddRange(ret.WmiRegResultItems);
                     }
                     catch (Exception ex)
                     {
-                        _logger.LogMessage(LogTo.Console, MessageLevel.Error, "WMI_Inventory", $"Error connecting to {regHive}:{softwareInstallsList} on {wmi.ComputerName}: {ex.Message}");
+                        _logger.LogMessage(LogTo.Console, MessageLevel.Error, "WMI_Inventory", $"Error connecting to {regHive}:{uninstallKeyPath} on {wmi.ComputerName}: {ex.Message}");
                     }
                 }
             }
@@ -78,10 +78,10 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     ScanDate = startTime
                 };
 
-                softwareInstallslist.Add(softwareInstall);
+                softwareInstalls.Add(softwareInstall);
             }
 
-            var orderedList = softwareInstallslist
+            var orderedList = softwareInstalls
                 .Distinct(new SoftwareInstallComparer())
                 .OrderBy(o => o.Publisher)
                 .ThenBy(o => o.Product)

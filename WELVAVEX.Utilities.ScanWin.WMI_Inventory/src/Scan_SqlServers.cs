@@ -54,16 +54,16 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
 
             //accomplished using registry scans
-            var sqlInstances2 = GetSqlInstancesFromRegistry(wmi);
+            var registrySqlInstances = GetSqlInstancesFromRegistry(wmi);
             var windowsInternalDb = GetWindowsInternalDatabaseFromRegistry(wmi);
             if (windowsInternalDb != null)
-                sqlInstances2.Add(windowsInternalDb);
+                registrySqlInstances.Add(windowsInternalDb);
 
             //Add any instances not already found by WMI - local only
-            if (sqlInstances2.Any())
-                foreach (SqlInstance sri in sqlInstances2)
-                    if (!sqlInstances.Exists(w => string.Equals(w.InstanceName, sri.InstanceName, StringComparison.InvariantCultureIgnoreCase)))
-                        sqlInstances.Add(sri);
+            if (registrySqlInstances.Any())
+                foreach (SqlInstance registryInstance in registrySqlInstances)
+                    if (!sqlInstances.Exists(w => string.Equals(w.InstanceName, registryInstance.InstanceName, StringComparison.InvariantCultureIgnoreCase)))
+                        sqlInstances.Add(registryInstance);
 
             comp.SqlInstances = sqlInstances;
         }

@@ -2,7 +2,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 {
     public sealed class UninstallLanguage
     {
-        public string Langauge { get; set; }
+        public string Language { get; set; }
         public string Product { get; set; }
         public string Version { get; set; }
         public string LanguageCode { get; set; }

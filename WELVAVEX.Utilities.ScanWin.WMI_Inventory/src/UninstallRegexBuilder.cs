@@ -23,7 +23,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
         {
             new UninstallLanguage
             {
-                Langauge = "English",
+                Language = "English",
                 Action = @"Windows Installer (?:installed|removed) the product",
                 Product = "Product Name",
                 Version = "Product Version",
@@ -32,7 +32,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             },
             new UninstallLanguage
             {
-                Langauge = "German",
+                Language = "German",
                 Action = @"Windows Installer hat das Produkt (?:installiert|entfernt)",
                 Product = "Produktname",
                 Version = "Produktversion",
@@ -41,7 +41,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             },
             new UninstallLanguage
             {
-                Langauge = "French",
+                Language = "French",
                 Action = @"Windows Installer a (?:install\w+|supprim\w+) le produit",
                 Product = "Nom du produit",
                 Version = "Version du produit",
@@ -50,7 +50,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             },
             new UninstallLanguage
             {
-                Langauge = "Spanish",
+                Language = "Spanish",
                 Action = @"Windows Installer (?:instal\w+|quit\w+) el producto",
                 Product = "Nombre del producto",
                 Version = @"Versi\w+n del producto",

@@ -187,9 +187,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.FileRegistry, outMem);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.FileRegistry, ex2);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.FileRegistry, ex);
                 }
             }
 
@@ -212,9 +212,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.EnvironmentVariable, outMem);
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.EnvironmentVariable, ex3);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.EnvironmentVariable, ex);
                 }
             }
 
@@ -236,9 +236,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SqlServerEdition, outMem);
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SqlServerEdition, ex3);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SqlServerEdition, ex);
                 }
             }
 
@@ -258,9 +258,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             {
                 HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.Hardware, outMem);
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                HandleGeneralException(comp, scanResults, ScanResult.ScanType.Hardware, ex4);
+                HandleGeneralException(comp, scanResults, ScanResult.ScanType.Hardware, ex);
             }
 
             if (mainCancellationToken.IsCancellationRequested || localCancellationToken.IsCancellationRequested)
@@ -280,9 +280,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             {
                 HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SoftwareInstalls, outMem);
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                HandleGeneralException(comp, scanResults, ScanResult.ScanType.SoftwareInstalls, ex5);
+                HandleGeneralException(comp, scanResults, ScanResult.ScanType.SoftwareInstalls, ex);
             }
 
             if (mainCancellationToken.IsCancellationRequested || localCancellationToken.IsCancellationRequested)
@@ -303,9 +303,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SoftwareLog, outMem);
                 }
-                catch (Exception ex7)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SoftwareLog, ex7);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SoftwareLog, ex);
                 }
             }
 
@@ -330,9 +330,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     {
                         HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.FilePackage, outMem);
                     }
-                    catch (Exception ex9)
+                    catch (Exception ex)
                     {
-                        HandleGeneralException(comp, scanResults, ScanResult.ScanType.FilePackage, ex9);
+                        HandleGeneralException(comp, scanResults, ScanResult.ScanType.FilePackage, ex);
                     }
                 }
                 else
@@ -360,9 +360,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     {
                         HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SerialNumber, outMem);
                     }
-                    catch (Exception ex9)
+                    catch (Exception ex)
                     {
-                        HandleGeneralException(comp, scanResults, ScanResult.ScanType.SerialNumber, ex9);
+                        HandleGeneralException(comp, scanResults, ScanResult.ScanType.SerialNumber, ex);
                     }
                 else
                     scanResults.SetScanResult(ScanResult.ScanType.SerialNumber, false);
@@ -386,9 +386,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.AntiVirus, outMem);
                 }
-                catch (Exception ex8)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.AntiVirus, ex8);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.AntiVirus, ex);
                 }
             }
 
@@ -410,9 +410,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.RunningProcess, outMem);
                 }
-                catch (Exception ex10)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.RunningProcess, ex10);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.RunningProcess, ex);
                 }
 
             }
@@ -435,9 +435,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.FlexLm, outMem);
                 }
-                catch (Exception ex11)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.FlexLm, ex11);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.FlexLm, ex);
                 }
             }
 
@@ -459,9 +459,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SiemensFileCollectionScan, outMem);
                 }
-                catch (Exception ex13)
+                catch (Exception ex)
                 {
-                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SiemensFileCollectionScan, ex13);
+                    HandleGeneralException(comp, scanResults, ScanResult.ScanType.SiemensFileCollectionScan, ex);
                 }
             }
 
@@ -483,9 +483,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 {
                     HandleOutOfMemoryException(cancellationTokenSource, comp, scanResults, ScanResult.ScanType.SoftwareLastUsed, outMem);
                 }
-                catch (Exception ex12)
+                catch (Exception ex)
                 {
-                    HandleGeneralExceptionWarningOnly(comp, scanResults, ScanResult.ScanType.SoftwareLastUsed, ex12, false);
+                    HandleGeneralExceptionWarningOnly(comp, scanResults, ScanResult.ScanType.SoftwareLastUsed, ex, false);
                 }
             }
 
@@ -593,14 +593,14 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             //get our list of publishers from the registry and file packages
             if (_packagePublishers is null)
             {
-                var _tempPkgPublishers = new List<string>();
+                var publishers = new List<string>();
                 if (_registryPackages != null && _registryPackages.Publishers.Any())
-                    _tempPkgPublishers.AddRange(_registryPackages.Publishers.Select(s => s.Name).ToList());
+                    publishers.AddRange(_registryPackages.Publishers.Select(s => s.Name).ToList());
 
                 if (_filePackages != null && _filePackages.Publishers.Any())
-                    _tempPkgPublishers.AddRange(_filePackages.Publishers.Select(s => s.Name).ToList());
+                    publishers.AddRange(_filePackages.Publishers.Select(s => s.Name).ToList());
                 
-                _packagePublishers = _tempPkgPublishers.Distinct().ToList();
+                _packagePublishers = publishers.Distinct().ToList();
             }
 
             if (!_packagePublishers.Any())
@@ -620,12 +620,12 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
         {
             try
             {
-                IRegistryPackageManager pkgFile = new RegistryPackageManager();
+                IRegistryPackageManager packageManager = new RegistryPackageManager();
                 if (_options.RegistryPackageFiles.Any())
                 {
-                    if (pkgFile.LoadRegistryPackageFile(_options.RegistryPackageFiles, true))
+                    if (packageManager.LoadRegistryPackageFile(_options.RegistryPackageFiles, true))
                     {
-                        _registryPackages = pkgFile.RegistryPackages;
+                        _registryPackages = packageManager.RegistryPackages;
                         return true;
                     }
                 }
@@ -644,12 +644,12 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
         {
             try
             {
-                IFilePackageManager pkgFile = new FilePackageManager();
+                IFilePackageManager packageManager = new FilePackageManager();
                 if (_options.FilePackageFiles.Any())
                 {
-                    if (pkgFile.LoadFilePackageFile(_options.FilePackageFiles, true))
+                    if (packageManager.LoadFilePackageFile(_options.FilePackageFiles, true))
                     {
-                        _filePackages = pkgFile.FilePackages;
+                        _filePackages = packageManager.FilePackages;
                         return true;
                     }
                 }
@@ -668,12 +668,12 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
         {
             try
             {
-                IRegistryPackageManager pkgFile = new RegistryPackageManager();
+                IRegistryPackageManager packageManager = new RegistryPackageManager();
                 if (_options.RegistryScanFiles.Any())
                 {
-                    if (pkgFile.LoadRegistryPackageFile(_options.RegistryScanFiles, true))
+                    if (packageManager.LoadRegistryPackageFile(_options.RegistryScanFiles, true))
                     {
-                        _registryScanPackages = pkgFile.RegistryPackages;
+                        _registryScanPackages = packageManager.RegistryPackages;
                         return true;
                     }
                 }
