@@ -58,7 +58,7 @@ namespace NamedPipesHelper
                     case Enums.ResponseType.OK:
                     case Enums.ResponseType.Error:
                     case Enums.ResponseType.Unknown:
-                        logger.LogMessage(Common.Logger.Enums.LogTo.Console, Common.Logger.Enums.MessageLevel.Warn, "NamedPipesClient", "Invalid response from server.");
+                        logger.LogMessage(Common.Logger.Enums.LogTo.Console, Common.Logger.Enums.MessageLevel.Warning, "NamedPipesClient", "Invalid response from server.");
                         throw new Exception("Invalid response from server.");
                 }
             }

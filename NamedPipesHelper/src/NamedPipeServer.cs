@@ -66,7 +66,7 @@ namespace NamedPipesHelper
                             else
                             {
                                 /* respond with error */
-                                logger.LogMessage(Common.Logger.Enums.LogTo.Memory, Common.Logger.Enums.MessageLevel.Warn, "NamedPipesServer", "UNKNOWN command received.");
+                                logger.LogMessage(Common.Logger.Enums.LogTo.Memory, Common.Logger.Enums.MessageLevel.Warning, "NamedPipesServer", "UNKNOWN command received.");
                                 RespondToClient(sw, new ResponseItem { CommandType = messageItem.CommandType, ResponseType = Enums.ResponseType.Error });
                             }
                         }

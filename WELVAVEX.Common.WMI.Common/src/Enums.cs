@@ -77,9 +77,7 @@ namespace WELVAVEX.Common.WMI.Common
             [System.ComponentModel.Description("HKEY_USERS")]
             HKEY_USERS = 0x80000003,
             [System.ComponentModel.Description("HKEY_CURRENT_CONFIG")]
-            HKEY_CURRENT_CONFIG = 0x80000005,
-            HKLM = HKEY_LOCAL_MACHINE,
-            HKU = HKEY_USERS
+            HKEY_CURRENT_CONFIG = 0x80000005
         }
         #endregion
 

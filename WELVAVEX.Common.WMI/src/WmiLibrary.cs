@@ -16,10 +16,6 @@ namespace WELVAVEX.Common.WMI
         /// <summary>
         /// The automatic
         /// </summary>
-        Auto,
-        /// <summary>
-        /// The instrumentation (the name callers use)
-        /// </summary>
-        WmiInstrumentation = Instrumentation
+        Auto
     }
 }

@@ -167,7 +167,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     }
                     catch (OperationCanceledException)
                     {
-                        _logger.LogMessage(LogTo.FileOnly, MessageLevel.Warn, "WMI_Inventory", "AIT inventory scan was cancelled.");
+                        _logger.LogMessage(LogTo.FileOnly, MessageLevel.Warning, "WMI_Inventory", "AIT inventory scan was cancelled.");
                         skipGeneralProcessing = true;
                         returnCode = 1;
                     }
@@ -241,7 +241,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     else //ZIP doesn't work if in C:\Windows\System32 for 64bit Windows and running on 32bit
                     {
                         baseFileName = _options.BaseFileName;
-                        _logger.LogMessage(LogTo.FileOnly, MessageLevel.Warn, "Inventory", "Failed to create temporary directory, performing standard export instead of .ZIP export");
+                        _logger.LogMessage(LogTo.FileOnly, MessageLevel.Warning, "Inventory", "Failed to create temporary directory, performing standard export instead of .ZIP export");
                     }
                 }
                 else
@@ -328,7 +328,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
             catch (Exception ex)
             {
-                _logger.LogMessage(LogTo.All, MessageLevel.Error, "Inventory", "Error creating user temporary folder: " + ex.Message);
+                _logger.LogMessage(LogTo.Both, MessageLevel.Error, "Inventory", "Error creating user temporary folder: " + ex.Message);
                 return null;
             }
             return tempFolder;
@@ -416,7 +416,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogMessage(LogTo.All, MessageLevel.Error, "WMI_Inventory", "Unable to save NFO file: " + ex.Message);
+                    _logger.LogMessage(LogTo.Both, MessageLevel.Error, "WMI_Inventory", "Unable to save NFO file: " + ex.Message);
                 }
             }
         }
@@ -453,7 +453,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                         if (comp != null)
                         {
                             var msg = $"Timeout after {_options.AppSetting_ScanTimeout} seconds.";
-                            comp.Errors.Add(new Error { Level = Common.Model.Enums.SwLogLevel.Info, Message = msg, Source = "InventoryComputer" });
+                            comp.Errors.Add(new Error { Level = Common.Model.Enums.SwLogLevel.Information, Message = msg, Source = "InventoryComputer" });
                             comp.ErrorMessage = msg;
                             comp.ErrorOccurred = true;
                         }

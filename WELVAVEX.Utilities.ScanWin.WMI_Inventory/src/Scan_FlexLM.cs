@@ -285,7 +285,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                                 case "FileName":
                                     lserver.LicenseFileServerEntries.Add(new FlexLmLicenseServerEntry
                                     {
-                                        ValueType = LicenseValueType.Filename,
+                                        ValueType = LicenseValueType.FileName,
                                         Value = flexLic.Product
                                     });
                                     break;
@@ -293,7 +293,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                                 default:
                                     lserver.LicenseFileServerEntries.Add(new FlexLmLicenseServerEntry
                                     {
-                                        ValueType = LicenseValueType.None,
+                                        ValueType = LicenseValueType.Unknown,
                                         Value = flexLic.Product
                                     });
                                     break;

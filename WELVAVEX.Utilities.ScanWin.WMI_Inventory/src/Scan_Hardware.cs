@@ -85,7 +85,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                     }
                     catch (Exception ex)
                     {
-                        logger.LogMessage(LogTo.File, MessageLevel.Error, nameof(WMI_Inventory),
+                        logger.LogMessage(LogTo.FileOnly, MessageLevel.Error, nameof(WMI_Inventory),
                             $"Error instantiating CultureInfo({hardware.Lcid}) {wmi.ComputerName}: {ex.Message}");
                     }
             }
@@ -187,7 +187,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 }
                 catch (Exception ex)
                 {
-                    logger.LogMessage(LogTo.File, MessageLevel.Error, nameof(WMI_Inventory),
+                    logger.LogMessage(LogTo.FileOnly, MessageLevel.Error, nameof(WMI_Inventory),
                         "Error detecting Hyper-V on " + wmi.ComputerName + ": " + ex.Message);
                 }
             else
@@ -249,7 +249,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
             catch (System.Management.ManagementException ex) when (ex.ErrorCode == System.Management.ManagementStatus.AccessDenied) 
             {
-                logger.LogMessage(LogTo.File, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
+                logger.LogMessage(LogTo.FileOnly, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
                     $"Insufficient permissions to access TPM details on {comp.Name}");
                 comp.Errors.Add(new Error
                 {
@@ -260,7 +260,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             }
             catch (Exception ex)
             {
-                logger.LogMessage(LogTo.File, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
+                logger.LogMessage(LogTo.FileOnly, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
                     $"Unable to access TPM details on {comp.Name}: {ex.Message}");
                 comp.Errors.Add(new Error
                 {
@@ -278,7 +278,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 }
                 catch (Exception ex)
                 {
-                    logger.LogMessage(LogTo.File, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
+                    logger.LogMessage(LogTo.FileOnly, MessageLevel.Warning, nameof(Scan_Hardware) + '.' + nameof(GetTpmModule),
                         $"Unable to retrieve TPM details from PNP devices on {comp.Name}: {ex.Message}");
                     comp.Errors.Add(new Error
                     {
@@ -439,7 +439,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             var isEnabled = false;
             try
             {
-                var result = wmi.GetRegistryValues(RegHive.HKLM, @"SOFTWARE\Microsoft\Office\ClickToRun\Configuration",
+                var result = wmi.GetRegistryValues(RegHive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Microsoft\Office\ClickToRun\Configuration",
                     false, 0, new RegProperty("SharedComputerLicensing"));
                 if (result.WmiRegResultItems.Any())
                 {
@@ -490,7 +490,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
 
             try
             {
-                var baseKeys = wmi.GetRegKeys(RegHive.HKLM, @"SYSTEM\Setup")
+                var baseKeys = wmi.GetRegKeys(RegHive.HKEY_LOCAL_MACHINE, @"SYSTEM\Setup")
                     .Where(w => w.StartsWith("Source OS (", StringComparison.InvariantCultureIgnoreCase))
                     .Select(s => @"SYSTEM\Setup\" + s).ToList();
                 baseKeys.Add(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
@@ -501,7 +501,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 };
                 foreach (var baseKey in baseKeys)
                 {
-                    var result = wmi.GetRegistryValues(RegHive.HKLM, baseKey, false, 0, props);
+                    var result = wmi.GetRegistryValues(RegHive.HKEY_LOCAL_MACHINE, baseKey, false, 0, props);
                     if (result != null && result.WmiRegResultItems.Any())
                     {
                         var windowsInstall = new WindowsInstallItem

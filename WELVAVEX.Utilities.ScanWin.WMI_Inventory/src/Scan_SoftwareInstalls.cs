@@ -26,7 +26,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\"
             };
 
-            var regHiveList = new[] { RegHive.HKLM, RegHive.HKU };
+            var regHiveList = new[] { RegHive.HKEY_LOCAL_MACHINE, RegHive.HKEY_USERS };
 
             var softwareInstalls = new List<SoftwareInstall>();
             var result = new List<WmiRegResult>();

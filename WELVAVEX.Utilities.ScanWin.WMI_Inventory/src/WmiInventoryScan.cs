@@ -49,7 +49,7 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
                 LoadRegistryScanPackages();
 
             if (_options.AppSetting_ForceWmiInstrumentation)
-                _wmiLibraryType = WmiLibrary.WmiInstrumentation;
+                _wmiLibraryType = WmiLibrary.Instrumentation;
             else
                 _wmiLibraryType = WMI.DetectWmiLibraryCapability();
 
@@ -545,9 +545,9 @@ namespace WELVAVEX.Utilities.ScanWin.WMI_Inventory
             if (logToScreen)
                 _logger.LogMessage(LogTo.Both, MessageLevel.Warning, "WMI_Inventory", msg);
             else
-                _logger.LogMessage(LogTo.LogFile, MessageLevel.Warning, "WMI_Inventory", msg);
+                _logger.LogMessage(LogTo.FileOnly, MessageLevel.Warning, "WMI_Inventory", msg);
 
-            comp.Errors.Add(new Error {Level = SwLogLevel.Warn, Source = nameof(InventoryComputer), Message = $"Unable to collect {scanType} : {ex.Message.RemoveExtendedCharacters()}" });            
+            comp.Errors.Add(new Error {Level = SwLogLevel.Warning, Source = nameof(InventoryComputer), Message = $"Unable to collect {scanType} : {ex.Message.RemoveExtendedCharacters()}" });            
             scanResults.SetScanResult(scanType, false);
         }
 

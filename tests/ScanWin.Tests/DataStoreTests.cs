@@ -57,7 +57,7 @@ namespace ScanWin.Tests
             pc.DiscoverySource = DiscoverySourceType.Exchange;
             pc.Errors.Add(new Error { Level = SwLogLevel.Fatal, Source = "Test", Message = "failed" });
             pc.FlexLmLicenseServers.Add(new FlexLmLicenseServer());
-            pc.FlexLmLicenseServers[0].LicenseFileServerEntries.Add(new FlexLmLicenseServerEntry { ValueType = LicenseValueType.Filename, Value = "C:\\lic.dat" });
+            pc.FlexLmLicenseServers[0].LicenseFileServerEntries.Add(new FlexLmLicenseServerEntry { ValueType = LicenseValueType.FileName, Value = "C:\\lic.dat" });
             Store.AddComputer(pc);
             Store.SaveDataStore();
 

@@ -19,7 +19,7 @@ namespace ScanWin.Tests
             var id = Guid.NewGuid().ToString("N");
             logger.LogStatistic("Stat " + id, "1");
             logger.LogStatistic("Stat " + id, "2");
-            logger.LogMessage(LogTo.Memory, MessageLevel.Warn, "Source" + id, "Message " + id);
+            logger.LogMessage(LogTo.Memory, MessageLevel.Warning, "Source" + id, "Message " + id);
             logger.LogMessage(LogTo.FileOnly, MessageLevel.UltraVerboseLogging, "Source" + id, "Ultra " + id);
             var textFile = Path.Combine(Path.GetTempPath(), id + "-NFO.txt");
             var xmlFile = Path.Combine(Path.GetTempPath(), id + "-MRNFO.xml");

@@ -23,13 +23,13 @@ namespace ScanWin.Tests
             var acad = regs.Keys.Where(x => x.Package == "AutoCAD 2024").ToList();
             Assert.Equal(WELVAVEX.Common.WMI.Common.ExtensionMethods.Locales.Length, acad.Count);
             Assert.Contains(acad, x => x.SubKey == @"SOFTWARE\Autodesk\AutoCAD\R24.3\ACAD-7101:40C");
-            Assert.All(acad, x => Assert.True(x.RegHive == RegHive.HKLM && x.Mandatory && !x.SubKey.Contains("{locale}")));
+            Assert.All(acad, x => Assert.True(x.RegHive == RegHive.HKEY_LOCAL_MACHINE && x.Mandatory && !x.SubKey.Contains("{locale}")));
             Assert.Equal(new[] { "SerialNumber", "ADSKFLEX_LICENSE_FILE" }, acad[0].Properties.Select(x => x.Name));
             Assert.Equal("Serial", acad[0].Properties[0].ResultName);
             Assert.Equal(RegDecode.AutodeskNetworkType, acad[0].Properties[1].DecodeMethod);
             Assert.Equal(PackageProcess.PITLookup, manager.RegistryPackages.Publishers[0].Packages[0].Process);
             var flexera = Assert.Single(regs.Keys, x => x.Publisher == "Flexera");
-            Assert.Equal(RegHive.HKU, flexera.RegHive);
+            Assert.Equal(RegHive.HKEY_USERS, flexera.RegHive);
             Assert.Equal(@".DEFAULT\Software\FLEXlm License Manager", flexera.SubKey);
         }
 

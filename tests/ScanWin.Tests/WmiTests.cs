@@ -90,12 +90,12 @@ namespace ScanWin.Tests
 
             string[] Names(RegHive hive, ushort depth) => wmi.GetRegistryValues(hive, uninstall, true, depth, new RegProperty("DisplayName"))
                 .WmiRegResultItems.Select(x => (string)x.GetRegKeyValue("DisplayName")).ToArray();
-            Assert.Equal(new[] { "Alpha" }, Names(RegHive.HKLM, 1));
-            Assert.Equal(new[] { "Alpha", "Deep" }, Names(RegHive.HKLM, 2));
-            Assert.Equal(new[] { "User app" }, Names(RegHive.HKU, 1));
-            Assert.Equal(24u, wmi.GetRegistryValues(RegHive.HKLM, uninstall + "{A}", false).WmiRegResultItems[0].GetRegKeyValue("VersionMajor"));
+            Assert.Equal(new[] { "Alpha" }, Names(RegHive.HKEY_LOCAL_MACHINE, 1));
+            Assert.Equal(new[] { "Alpha", "Deep" }, Names(RegHive.HKEY_LOCAL_MACHINE, 2));
+            Assert.Equal(new[] { "User app" }, Names(RegHive.HKEY_USERS, 1));
+            Assert.Equal(24u, wmi.GetRegistryValues(RegHive.HKEY_LOCAL_MACHINE, uninstall + "{A}", false).WmiRegResultItems[0].GetRegKeyValue("VersionMajor"));
 
-            var lic = Assert.Single(wmi.GetRegistryValues(RegHive.HKLM, @"SOFTWARE\Autodesk\ACAD-7101:409", false).WmiRegResultItems);
+            var lic = Assert.Single(wmi.GetRegistryValues(RegHive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Autodesk\ACAD-7101:409", false).WmiRegResultItems);
             Assert.Equal(@"HKEY_LOCAL_MACHINE\SOFTWARE\Autodesk\ACAD-7101:409", lic.RegKey);
             Assert.Equal(5, lic.RegResultKeys.Count);
             Assert.Equal(new byte[] { 1, 2 }, (byte[])lic.GetRegKeyValue("Bin"));
@@ -109,9 +109,9 @@ namespace ScanWin.Tests
             var regs = new RegsToFind();
             var properties = new[] { new RegProperty("Serial"), new RegProperty("Server", "NetworkType", RegDecode.AutodeskNetworkType) }.ToList();
             foreach (var locale in new[] { "407", "409" })
-                regs.Add("Autodesk", "AutoCAD", RegHive.HKLM, @"SOFTWARE\Autodesk\ACAD-7101:" + locale, true, properties);
-            regs.Add("Autodesk", "Missing", RegHive.HKLM, @"SOFTWARE\Autodesk\ACAD-7101:409", false, properties);
-            regs.Add("Autodesk", "Missing", RegHive.HKLM, @"SOFTWARE\Autodesk\Gone", true, properties);
+                regs.Add("Autodesk", "AutoCAD", RegHive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Autodesk\ACAD-7101:" + locale, true, properties);
+            regs.Add("Autodesk", "Missing", RegHive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Autodesk\ACAD-7101:409", false, properties);
+            regs.Add("Autodesk", "Missing", RegHive.HKEY_LOCAL_MACHINE, @"SOFTWARE\Autodesk\Gone", true, properties);
 
             var found = wmi.FindRegs(regs);
 

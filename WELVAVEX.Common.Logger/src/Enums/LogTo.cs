@@ -10,7 +10,7 @@ namespace WELVAVEX.Common.Logger.Enums
     {
         Memory = 0,
         Console = 1,
-        File = 2, FileOnly = File, LogFile = File,
-        Both = Console | File, All = Both,
+        FileOnly = 2,
+        Both = Console | FileOnly,
     }
 }

@@ -9,7 +9,7 @@ namespace WELVAVEX.Common.Logger.Enums
         Verbose,
         Debug,
         Info,
-        Warning, Warn = Warning,
+        Warning,
         Error,
     }
 }

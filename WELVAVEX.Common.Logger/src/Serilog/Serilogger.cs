@@ -65,7 +65,7 @@ namespace WELVAVEX.Common.Logger.Serilog
                 consoleLogger.Write(eventLevel, "{Source}: {Text:l}", source, message);
             }
 
-            if (logTo.HasFlag(LogTo.File))
+            if (logTo.HasFlag(LogTo.FileOnly))
             {
                 fileLogger.Write(eventLevel, "{Source}: {Text:l}", source, message);
             }

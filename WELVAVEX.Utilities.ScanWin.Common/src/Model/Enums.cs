@@ -7,9 +7,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             Error = 0,
             Warning = 1,
             Information = 2,
-            Fatal = -1,
-            Info = Information,
-            Warn = Warning
+            Fatal = -1
         }
 
         public enum LicenseValueType
@@ -24,9 +22,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             LicenseExpiry,
             Install,
             VendorDaemon,
-            FileName,
-            Filename = FileName,
-            None = Unknown
+            FileName
         }
     }
 }
